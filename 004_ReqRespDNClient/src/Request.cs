@@ -20,6 +20,8 @@ namespace ReqRespDNClient
     public enum rrCode : uint
     {
       S_SUCCESS = 0x00000000,
+      eOKAY = S_SUCCESS,
+      RR_SUCCESS = S_SUCCESS,
       E_UNKNOWN = 0xffffffff,
       E_BAD_REQUEST = 0x80000001,
       E_UNKNOWN_REQUESTID = 0x80000002,
