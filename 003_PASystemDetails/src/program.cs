@@ -14,6 +14,7 @@ namespace PASystemDetails
             {
                 RunScripts run_scripts = new RunScripts();
                 string json = run_scripts.StartScripts();
+                Console.WriteLine(json);
             }
             catch (Exception e)
             {
