@@ -1,0 +1,10 @@
+namespace VMWareClient
+{
+    public enum ConnectionState
+    {
+        Disconnected,
+        Connected,
+        Authenticated,
+        Stale
+    }
+}
