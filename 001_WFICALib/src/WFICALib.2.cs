@@ -6,6 +6,10 @@ namespace WFICALib
 {
 	internal sealed partial class _IMouseEvents_EventProvider : IDisposable
 	{
+		private UCOMIConnectionPointContainer m_ConnectionPointContainer;
+		private System.Collections.ArrayList m_aEventSinkHelpers;
+		private UCOMIConnectionPoint m_ConnectionPoint;
+		
 		/// <summary>
 		/// Looks up the control's mouse-event connection point on first use. The helper list is
 		/// created here too, so it and m_ConnectionPoint are both null or both set.
@@ -235,6 +239,33 @@ namespace WFICALib
 		}
 		
 		/// <summary>
+		/// Unadvises every helper still in the list and releases the connection point. Errors are
+		/// swallowed, as a finalizer must not throw.
+		/// </summary>
+		~_IMouseEvents_EventProvider()
+		{
+			lock(this)
+			{
+				try
+				{
+					if(m_ConnectionPoint != null)
+					{
+						int aSinkHelperCount = m_aEventSinkHelpers.Count;
+						for(int i=0;i<aSinkHelperCount;++i)
+						{
+							_IMouseEvents_SinkHelper aProader = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
+							m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						}
+						Marshal.ReleaseComObject(m_ConnectionPoint);
+					}
+				}
+				catch(Exception)
+				{
+				}
+			}
+		}
+		
+		/// <summary>
 		/// Dispose runs the class's Finalize through reflection, so disposal and finalization share
 		/// one teardown path. SuppressFinalize then keeps the GC from running that teardown a
 		/// second time.
@@ -246,9 +277,88 @@ namespace WFICALib
 		}
 	}
 	
+	public delegate void _IICAClientEvents_OnSessionDetachEventHandler(int wReason);
+	public delegate void _IICAClientEvents_OnSessionAttachEventHandler(int hr);
+	public delegate void _IICAClientEvents_OnSessionEventPendingEventHandler(int wEventType, int wEventInfo);
+	public delegate void _IICAClientEvents_OnSessionSwitchEventHandler(int wSessionStateFrom, int wSessionStateTo);
+	public delegate void _IICAClientEvents_OnLogoffSessionsFailedEventHandler(int hr);
+	public delegate void _IICAClientEvents_OnLogoffSessionsEventHandler(int hr);
+	public delegate void _IICAClientEvents_OnDisconnectSessionsFailedEventHandler(int hr);
+	public delegate void _IICAClientEvents_OnDisconnectSessionsEventHandler(int hr);
+	public delegate void _IICAClientEvents_OnWindowCloseRequestEventHandler();
+	public delegate void _IICAClientEvents_OnWindowDisplayedEventHandler(int hwndWindow);
+	public delegate void _IICAClientEvents_OnWindowHiddenEventHandler(int hwndWindow);
+	public delegate void _IICAClientEvents_OnWindowFullscreenedEventHandler();
+	public delegate void _IICAClientEvents_OnWindowRestoredEventHandler();
+	public delegate void _IICAClientEvents_OnWindowMaximizedEventHandler();
+	public delegate void _IICAClientEvents_OnWindowMinimizedEventHandler();
+	public delegate void _IICAClientEvents_OnWindowUndockedEventHandler();
+	public delegate void _IICAClientEvents_OnWindowDockedEventHandler();
+	public delegate void _IICAClientEvents_OnWindowDestroyedEventHandler(int window);
+	public delegate void _IICAClientEvents_OnWindowCreatedEventHandler(int window, int width, int height, int serverWidth, int serverHeight);
+	public delegate void _IICAClientEvents_OnWindowMovedEventHandler(int window, int x, int y);
+	public delegate void _IICAClientEvents_OnWindowSizedEventHandler(int hwndWindow, int width, int height);
+	public delegate void _IICAClientEvents_OnChannelDataReceivedEventHandler(string clientData);
+	public delegate void _IICAClientEvents_OnLogoffFailedEventHandler();
+	public delegate void _IICAClientEvents_OnDisconnectFailedEventHandler();
+	public delegate void _IICAClientEvents_OnInitialPropEventHandler();
+	public delegate void _IICAClientEvents_OnConnectingEventHandler();
+	public delegate void _IICAClientEvents_OnInitializingEventHandler();
+	public delegate void _IICAClientEvents_OnICAFileFailedEventHandler();
+	public delegate void _IICAClientEvents_OnICAFileEventHandler();
+	public delegate void _IICAClientEvents_OnPublishedAppFailedEventHandler();
+	public delegate void _IICAClientEvents_OnPublishedAppEventHandler();
+	public delegate void _IICAClientEvents_OnDisconnectEventHandler();
+	public delegate void _IICAClientEvents_OnLogonFailedEventHandler();
+	public delegate void _IICAClientEvents_OnLogonEventHandler();
+	public delegate void _IICAClientEvents_OnConnectFailedEventHandler();
+	public delegate void _IICAClientEvents_OnConnectEventHandler();
+	public delegate void _IICAClientEvents_OnClickEventHandler(int x, int y, int w, int h);
+	public delegate void _IICAClientEvents_OnReadyStateChangeEventHandler(int ReadyState);
+	
 	[ClassInterface(ClassInterfaceType.None)]
 	public sealed partial class _IICAClientEvents_SinkHelper : _IICAClientEvents
 	{	
+		public int m_dwCookie;
+		public _IICAClientEvents_OnSessionDetachEventHandler m_OnSessionDetachDelegate;
+		public _IICAClientEvents_OnSessionAttachEventHandler m_OnSessionAttachDelegate;
+		public _IICAClientEvents_OnSessionEventPendingEventHandler m_OnSessionEventPendingDelegate;
+		public _IICAClientEvents_OnSessionSwitchEventHandler m_OnSessionSwitchDelegate;
+		public _IICAClientEvents_OnLogoffSessionsFailedEventHandler m_OnLogoffSessionsFailedDelegate;
+		public _IICAClientEvents_OnLogoffSessionsEventHandler m_OnLogoffSessionsDelegate;
+		public _IICAClientEvents_OnDisconnectSessionsFailedEventHandler m_OnDisconnectSessionsFailedDelegate;
+		public _IICAClientEvents_OnDisconnectSessionsEventHandler m_OnDisconnectSessionsDelegate;
+		public _IICAClientEvents_OnWindowCloseRequestEventHandler m_OnWindowCloseRequestDelegate;
+		public _IICAClientEvents_OnWindowDisplayedEventHandler m_OnWindowDisplayedDelegate;
+		public _IICAClientEvents_OnWindowHiddenEventHandler m_OnWindowHiddenDelegate;
+		public _IICAClientEvents_OnWindowFullscreenedEventHandler m_OnWindowFullscreenedDelegate;
+		public _IICAClientEvents_OnWindowRestoredEventHandler m_OnWindowRestoredDelegate;
+		public _IICAClientEvents_OnWindowMaximizedEventHandler m_OnWindowMaximizedDelegate;
+		public _IICAClientEvents_OnWindowMinimizedEventHandler m_OnWindowMinimizedDelegate;
+		public _IICAClientEvents_OnWindowUndockedEventHandler m_OnWindowUndockedDelegate;
+		public _IICAClientEvents_OnWindowDockedEventHandler m_OnWindowDockedDelegate;
+		public _IICAClientEvents_OnWindowDestroyedEventHandler m_OnWindowDestroyedDelegate;
+		public _IICAClientEvents_OnWindowCreatedEventHandler m_OnWindowCreatedDelegate;
+		public _IICAClientEvents_OnWindowMovedEventHandler m_OnWindowMovedDelegate;
+		public _IICAClientEvents_OnWindowSizedEventHandler m_OnWindowSizedDelegate;
+		public _IICAClientEvents_OnChannelDataReceivedEventHandler m_OnChannelDataReceivedDelegate;
+		public _IICAClientEvents_OnLogoffFailedEventHandler m_OnLogoffFailedDelegate;
+		public _IICAClientEvents_OnDisconnectFailedEventHandler m_OnDisconnectFailedDelegate;
+		public _IICAClientEvents_OnInitialPropEventHandler m_OnInitialPropDelegate;
+		public _IICAClientEvents_OnConnectingEventHandler m_OnConnectingDelegate;
+		public _IICAClientEvents_OnInitializingEventHandler m_OnInitializingDelegate;
+		public _IICAClientEvents_OnICAFileFailedEventHandler m_OnICAFileFailedDelegate;
+		public _IICAClientEvents_OnICAFileEventHandler m_OnICAFileDelegate;
+		public _IICAClientEvents_OnPublishedAppFailedEventHandler m_OnPublishedAppFailedDelegate;
+		public _IICAClientEvents_OnPublishedAppEventHandler m_OnPublishedAppDelegate;
+		public _IICAClientEvents_OnDisconnectEventHandler m_OnDisconnectDelegate;
+		public _IICAClientEvents_OnLogonFailedEventHandler m_OnLogonFailedDelegate;
+		public _IICAClientEvents_OnLogonEventHandler m_OnLogonDelegate;
+		public _IICAClientEvents_OnConnectFailedEventHandler m_OnConnectFailedDelegate;
+		public _IICAClientEvents_OnConnectEventHandler m_OnConnectDelegate;
+		public _IICAClientEvents_OnClickEventHandler m_OnClickDelegate;
+		public _IICAClientEvents_OnReadyStateChangeEventHandler m_OnReadyStateChangeDelegate;
+		
 		/// <summary>
 		/// Each callback checks its own delegate and returns when it is null, so events with no
 		/// registered handler are dropped silently.

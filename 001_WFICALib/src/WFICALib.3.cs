@@ -3,6 +3,19 @@
 namespace WFICALib
 {
 
+    public delegate void _IKeyboardEvents_OnKeyDownEventHandler(int keyId, int modifierState);
+    public delegate void _IKeyboardEvents_OnKeyUpEventHandler(int keyId, int modifierState);
+    public delegate void _IWindowEvents_OnDestroyEventHandler();
+    public delegate void _IWindowEvents_OnLargeIconChangeEventHandler(string strPathLarge);
+    public delegate void _IWindowEvents_OnSmallIconChangeEventHandler(string strPathSmall);
+    public delegate void _IWindowEvents_OnStyleChangeEventHandler(int style, int extendedStyle);
+    public delegate void _IWindowEvents_OnCaptionChangeEventHandler(string strCaption);
+    public delegate void _IWindowEvents_OnMinimizeEventHandler();
+    public delegate void _IWindowEvents_OnDeactivateEventHandler();
+    public delegate void _IWindowEvents_OnActivateEventHandler();
+    public delegate void _IWindowEvents_OnSizeEventHandler(int w, int h);
+    public delegate void _IWindowEvents_OnMoveEventHandler(int x, int y);
+
     /// <summary>
     /// With ClassInterfaceType.None, no class interface is generated for this type, so COM callers
     /// reach it only through the interfaces it implements.
@@ -54,6 +67,10 @@ namespace WFICALib
 
     internal sealed partial class _IKeyboardEvents_EventProvider : System.IDisposable
     {
+
+        private System.Runtime.InteropServices.UCOMIConnectionPointContainer m_ConnectionPointContainer;
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+        private System.Runtime.InteropServices.UCOMIConnectionPoint m_ConnectionPoint;
 
         /// <summary>
         /// Init is called only from an add method, under the lock, and only while the connection
@@ -246,13 +263,40 @@ namespace WFICALib
             m_ConnectionPointContainer = ((System.Runtime.InteropServices.UCOMIConnectionPointContainer)(container));
         }
 
+        ~_IKeyboardEvents_EventProvider()
+        {
+            System.Threading.Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint != null))
+                {
+                    int eventSinkCount = m_aEventSinkHelpers.Count;
+                    int pos = 0;
+                    while ((pos < eventSinkCount))
+                    {
+                        _IKeyboardEvents_SinkHelper sinkHelper = ((_IKeyboardEvents_SinkHelper)(m_aEventSinkHelpers[pos]));
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                        pos = (pos + 1);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(this);
+            }
+        }
+
         /// <summary>
-        /// Dispose calls Finalize directly and then suppresses finalization, so that finalizer work
-        /// does not run a second time during garbage collection.
+        /// Dispose calls Finalize through reflection and then suppresses finalization, so that
+        /// finalizer work does not run a second time during garbage collection.
         /// </summary>
         public void Dispose()
         {
-            Finalize();
+            GetType().GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             System.GC.SuppressFinalize(this);
         }
     }
@@ -393,6 +437,10 @@ namespace WFICALib
 
     internal sealed partial class _IWindowEvents_EventProvider : System.IDisposable
     {
+
+        private System.Runtime.InteropServices.UCOMIConnectionPointContainer m_ConnectionPointContainer;
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+        private System.Runtime.InteropServices.UCOMIConnectionPoint m_ConnectionPoint;
 
         private void Init()
         {
@@ -994,12 +1042,40 @@ namespace WFICALib
             m_ConnectionPointContainer = ((System.Runtime.InteropServices.UCOMIConnectionPointContainer)(container));
         }
 
+        ~_IWindowEvents_EventProvider()
+        {
+            System.Threading.Monitor.Enter(this);
+            try
+            {
+                if ((m_ConnectionPoint != null))
+                {
+                    int eventSinkCount = m_aEventSinkHelpers.Count;
+                    int pos = 0;
+                    while ((pos < eventSinkCount))
+                    {
+                        _IWindowEvents_SinkHelper sinkHelper = ((_IWindowEvents_SinkHelper)(m_aEventSinkHelpers[pos]));
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                        pos = (pos + 1);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(this);
+            }
+        }
+
         /// <summary>
-        /// Finalize runs directly here, and SuppressFinalize keeps it from running again later.
+        /// Finalize runs here through reflection, and SuppressFinalize keeps it from running again
+        /// later.
         /// </summary>
         public void Dispose()
         {
-            Finalize();
+            GetType().GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             System.GC.SuppressFinalize(this);
         }
     }

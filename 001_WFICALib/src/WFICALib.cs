@@ -396,9 +396,29 @@ namespace WFICALib
         WindowStyleMAXIMIZEBOX = 0x10000
     }
 
+    /// <summary>
+    /// The window object that the session events pass. None of its members is called here.
+    /// </summary>
+    public interface window
+    {
+    }
+
+    public delegate void _IScreenShotEvents_OnUpdateEventHandler(string data);
+    public delegate void _ISessionEvents_OnWindowForegroundEventHandler(int windowId);
+    public delegate void _ISessionEvents_OnPingAckEventHandler(string pingInfo, int roundTripTime);
+    public delegate void _ISessionEvents_OnWindowDestroyEventHandler(window destroyedWindow);
+    public delegate void _ISessionEvents_OnWindowCreateEventHandler(window createdWindow);
+    public delegate void _IMouseEvents_OnDoubleClickEventHandler();
+    public delegate void _IMouseEvents_OnMouseUpEventHandler(int button, int modifiers, int x, int y);
+    public delegate void _IMouseEvents_OnMouseDownEventHandler(int button, int modifiers, int x, int y);
+    public delegate void _IMouseEvents_OnMoveEventHandler(int button, int modifiers, int x, int y);
+
     [ClassInterface(ClassInterfaceType.None)]
     public sealed partial class _IScreenShotEvents_SinkHelper
     {
+        public int m_dwCookie;
+        public _IScreenShotEvents_OnUpdateEventHandler m_OnUpdateDelegate;
+
         /// <summary>
         /// A null delegate means this sink was created for another handler or has not been wired
         /// yet, so the update is dropped.
@@ -423,6 +443,10 @@ namespace WFICALib
     }
     internal sealed partial class _IScreenShotEvents_EventProvider : System.IDisposable
     {
+        private UCOMIConnectionPointContainer m_ConnectionPointContainer;
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+        private UCOMIConnectionPoint m_ConnectionPoint;
+
         /// <summary>
         /// Finds the connection point for the event interface whose id is built from these bytes,
         /// and starts an empty list of sinks. It is called only from the add methods, under the
@@ -529,9 +553,39 @@ namespace WFICALib
         {
             m_ConnectionPointContainer = (UCOMIConnectionPointContainer) objectWithPoints;
         }
+        ~_IScreenShotEvents_EventProvider()
+        {
+            System.Threading.Monitor.Enter(this);
+            try
+            {
+                if (m_ConnectionPoint != null)
+                {
+                    int count = this.m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if (0 < count)
+                    {
+                        do
+                        {
+                            _IScreenShotEvents_SinkHelper eventSink = (_IScreenShotEvents_SinkHelper) this.m_aEventSinkHelpers[index];
+                            m_ConnectionPoint.Unadvise(eventSink.m_dwCookie);
+                            index++;
+                        }
+                        while (index < count);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(this);
+            }
+        }
         public void Dispose()
         {
-            Finalize();
+            GetType().GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             // Suppressing finalization after the explicit call keeps the garbage collector from
             // running the same cleanup a second time.
             System.GC.SuppressFinalize(this);
@@ -541,6 +595,12 @@ namespace WFICALib
     [ClassInterface(ClassInterfaceType.None)]
     public sealed partial class _ISessionEvents_SinkHelper
     {
+        public int m_dwCookie;
+        public _ISessionEvents_OnWindowForegroundEventHandler m_OnWindowForegroundDelegate;
+        public _ISessionEvents_OnPingAckEventHandler m_OnPingAckDelegate;
+        public _ISessionEvents_OnWindowDestroyEventHandler m_OnWindowDestroyDelegate;
+        public _ISessionEvents_OnWindowCreateEventHandler m_OnWindowCreateDelegate;
+
         /// <summary>
         /// The native source calls all four methods on every session sink. Each sink has only the
         /// one delegate its add method set, so the null checks make the other three calls do
@@ -593,6 +653,10 @@ namespace WFICALib
     }
     internal sealed partial class _ISessionEvents_EventProvider : System.IDisposable
     {
+        private UCOMIConnectionPointContainer m_ConnectionPointContainer;
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+        private UCOMIConnectionPoint m_ConnectionPoint;
+
         private void Init()
         {
             System.Runtime.InteropServices.UCOMIConnectionPoint tp;
@@ -844,9 +908,39 @@ namespace WFICALib
         {
             m_ConnectionPointContainer = (UCOMIConnectionPointContainer) objectWithPoints;
         }
+        ~_ISessionEvents_EventProvider()
+        {
+            System.Threading.Monitor.Enter(this);
+            try
+            {
+                if (m_ConnectionPoint != null)
+                {
+                    int count = this.m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if (0 < count)
+                    {
+                        do
+                        {
+                            _ISessionEvents_SinkHelper eventSink = (_ISessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
+                            m_ConnectionPoint.Unadvise(eventSink.m_dwCookie);
+                            index++;
+                        }
+                        while (index < count);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(this);
+            }
+        }
         public void Dispose()
         {
-            Finalize();
+            GetType().GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             System.GC.SuppressFinalize(this);
         }
     }
@@ -854,6 +948,12 @@ namespace WFICALib
     [ClassInterface(ClassInterfaceType.None)]
     public sealed partial class _IMouseEvents_SinkHelper
     {
+        public int m_dwCookie;
+        public _IMouseEvents_OnDoubleClickEventHandler m_OnDoubleClickDelegate;
+        public _IMouseEvents_OnMouseUpEventHandler m_OnMouseUpDelegate;
+        public _IMouseEvents_OnMouseDownEventHandler m_OnMouseDownDelegate;
+        public _IMouseEvents_OnMoveEventHandler m_OnMoveDelegate;
+
         /// <summary>
         /// As with the session sinks, each mouse sink forwards only the one event whose delegate is
         /// set. The other calls fall through the null checks.
