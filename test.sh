@@ -8,4 +8,7 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command
 fi
 dotnet build Monitoring.sln -c Release -nologo -v q
 RUNNER=$(find ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48 -name xunit.console.exe | head -1)
-mono "$RUNNER" tests/bin/Release/Tests.dll -parallel none
+rc=0; mkdir -p tests/out
+mono "$RUNNER" tests/bin/Release/Tests.dll -parallel none -xml tests/out/results.xml || rc=$?
+sed -n 's/.* passed="\([0-9]*\)" failed="\([0-9]*\)".*/Tests: \1 passed, \2 failed/p' tests/out/results.xml | head -1
+exit $rc
