@@ -1,6 +1,6 @@
 // Stands in for the VMware vSphere web-service client (VimService) and the ESX host it talks to.
 // The host is the description file <folder>/<server>.xml, <server> being the host name in Url (https://<server>/sdk)
-// and <folder> the environment variable VIM25API_HOSTS, else the hosts folder of the program (copied there from stubs/Vim25Api/hosts).
+// and <folder> the environment variable VIM25API_HOSTS, else the hosts folder beside this assembly (copied there from stubs/Vim25Api/hosts).
 // Its inventory is that of a standalone host: root folder -> datacenter -> host folder -> compute resource -> host,
 // datacenter -> vm folder -> virtual machines; the host's "datastore" and "vm" list its datastores and virtual machines.
 using System;
@@ -208,7 +208,7 @@ namespace VMWareClient.Vim25Api
         private XElement Host()
         {
             string server = new Uri(Url).Host;
-            string folder = Environment.GetEnvironmentVariable("VIM25API_HOSTS") ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "hosts");
+            string folder = Environment.GetEnvironmentVariable("VIM25API_HOSTS") ?? Path.Combine(Path.GetDirectoryName(typeof(VimService).Assembly.Location), "hosts");
             string file = Path.Combine(folder, server + ".xml");
             if (!File.Exists(file))
                 throw new WebException(string.Format("The remote name could not be resolved: '{0}'", server), WebExceptionStatus.NameResolutionFailure);

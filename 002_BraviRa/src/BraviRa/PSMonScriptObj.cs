@@ -122,6 +122,15 @@ namespace BraviRa
 			msALERT_GREEN = 17,
 			msALERT_RED = 18
 		}
+
+		/// <summary>
+		/// The kinds of credentials GetCredentials asks the service for; the name is sent as CTYPE.
+		/// </summary>
+		public enum CredType
+		{
+			Windows,
+			VMware
+		}
 		#endregion Enumerations
 
 		#region Member Variables

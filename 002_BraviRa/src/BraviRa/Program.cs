@@ -16,6 +16,13 @@ using NAudio.Wave;
 
 namespace BraviRa
 {
+    //one queued command and the key its return code is kept under
+    class CallParam
+    {
+        public string cmd;
+        public uint returnCodeKey;
+    }
+
     public class Program
     {
         #region constants
@@ -918,7 +925,7 @@ namespace BraviRa
                     try
                     {
                         hostObj.Connect();
-                        if (hostObj.ConnectionState == vim25ns.HostSystemConnectionState.connected)
+                        if (hostObj.ConnectionState == ConnectionState.Connected)
                         {
                             connectionOK = true;
                         }
