@@ -1,5 +1,7 @@
-// Tests of the helper's command loop (002 BraviRa, jobs B2..B6) as the service drives it: the monitoring-service
+// Tests of the helper's command loop (002 BraviRa, jobs B2..B6, B9) as the service drives it: the monitoring-service
 // stand-in started as a process with --helper, commands on its standard input, its request log and KEY/CODE lines read back.
+// Sound goes to the sound-device stand-in (stubs/winmm, libwinmm.so beside BraviRa.exe), which appends what it is sent to
+// the file named by WINMM_STANDIN_OUT.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -51,6 +53,7 @@ namespace Tests
             psi.UseShellExecute = false;
             psi.RedirectStandardInput = true;
             psi.RedirectStandardOutput = true;
+            psi.EnvironmentVariables["WINMM_STANDIN_OUT"] = Path.Combine(m_dir, "played.raw");
             m_proc = Process.Start(psi);
             m_proc.OutputDataReceived += (s, e) => { if (e.Data != null) m_lines.Add(e.Data); };
             m_proc.BeginOutputReadLine();
@@ -136,6 +139,37 @@ namespace Tests
             Assert.Equal(0u, Run("CHART|-DEXID=101", out lines));
             byte[] png = File.ReadAllBytes(Path.Combine(m_dir, "chart.png"));
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4).ToArray());
+        }
+
+        [Fact]
+        public void B9_PlayWave1And2_PlayTheFilesSamples_MissingFileFails()
+        {
+            // 16-bit mono 8000 Hz, 2400 samples: 0.3 s, exactly WaveOutEvent's two 150 ms buffers (no zero padding).
+            byte[] pcm = Enumerable.Range(0, 2400).SelectMany(i => BitConverter.GetBytes((short)(Math.Sin(i / 5.0) * 16000))).ToArray();
+            string wave = Path.Combine(m_dir, "tone.wav");
+            using (BinaryWriter w = new BinaryWriter(File.Create(wave)))
+            {
+                w.Write("RIFF".ToCharArray());
+                w.Write(36 + pcm.Length);
+                w.Write("WAVEfmt ".ToCharArray());
+                w.Write(16);
+                w.Write((short)1); // PCM
+                w.Write((short)1); // mono
+                w.Write(8000);
+                w.Write(16000);
+                w.Write((short)2);
+                w.Write((short)16);
+                w.Write("data".ToCharArray());
+                w.Write(pcm.Length);
+                w.Write(pcm);
+            }
+            List<string> lines;
+            Assert.Equal(0u, Run("PLAYWAVE1|-FILE=" + wave + " -DEV=0", out lines));
+            Assert.Equal(0u, Run("PLAYWAVE2|-FILE=" + wave + " -DEV=0", out lines));
+            // 1 plays AudioFileReader's float samples (sample / 32768), 2 the file's data chunk as it is.
+            byte[] floats = Enumerable.Range(0, pcm.Length / 2).SelectMany(i => BitConverter.GetBytes(BitConverter.ToInt16(pcm, i * 2) / 32768f)).ToArray();
+            Assert.Equal(floats.Concat(pcm).ToArray(), File.ReadAllBytes(Path.Combine(m_dir, "played.raw")));
+            Assert.Equal(0x80000008u, Run("PLAYWAVE1|-FILE=" + Path.Combine(m_dir, "none.wav") + " -DEV=0", out lines));
         }
     }
 }
