@@ -22,7 +22,7 @@ namespace Tests
         readonly BlockingCollection<string> m_lines = new BlockingCollection<string>();
         readonly Process m_proc;
 
-        static string Root()
+        internal static string Root()
         {
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppDomain.CurrentDomain.BaseDirectory })
             {
@@ -170,6 +170,23 @@ namespace Tests
             byte[] floats = Enumerable.Range(0, pcm.Length / 2).SelectMany(i => BitConverter.GetBytes(BitConverter.ToInt16(pcm, i * 2) / 32768f)).ToArray();
             Assert.Equal(floats.Concat(pcm).ToArray(), File.ReadAllBytes(Path.Combine(m_dir, "played.raw")));
             Assert.Equal(0x80000008u, Run("PLAYWAVE1|-FILE=" + Path.Combine(m_dir, "none.wav") + " -DEV=0", out lines));
+        }
+    }
+
+    public class RunCheckTests
+    {
+        // B1: the start test shows its message box and waits there (under Xvfb) until the box is closed.
+        [Fact]
+        public void B1_RunCheck_WaitsOnTheStartTestBox()
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("timeout", "-k 5 8 xvfb-run -a mono \"" +
+                Path.Combine(CommandLoopTests.Root(), "002_BraviRa", "src", "BraviRa", "bin", "Release", "BraviRa.exe") + "\" -RUN-CHECK");
+            psi.UseShellExecute = false;
+            using (Process p = Process.Start(psi))
+            {
+                Assert.True(p.WaitForExit(30000));
+                Assert.Equal(124, p.ExitCode);
+            }
         }
     }
 }
