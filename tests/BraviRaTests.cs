@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using BraviRa;
 using CommandLine.Utility;
 using ReqRespDNClient;
@@ -26,10 +25,7 @@ namespace Tests
                 + "<monitor id='301' title='Disk' type='46' status='1'><custom name='Threshold'>80</custom><value name='LastFree'>42</value></monitor>"
                 + "<monitor id='302' title='Ping' type='1' status='1'><alert id='9' text='t' acked='0' /></monitor></computer><computer id='12' name='WEB02' /></group></group>"
                 + "<credential key='WEB01' type='Windows' user='svc' domain='EX' password='pw' /></service>");
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            Port = CommandLoopTests.FreePort();
             m_server = new MonitorService.Server(Port, data);
             m_server.Start();
         }

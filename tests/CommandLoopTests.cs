@@ -35,6 +35,16 @@ namespace Tests
             throw new DirectoryNotFoundException("Monitoring.sln");
         }
 
+        // A port nothing listens on now, for a server of the test's own on 127.0.0.1.
+        internal static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
         public CommandLoopTests()
         {
             string root = Root();
@@ -43,10 +53,7 @@ namespace Tests
             File.Copy(Path.Combine(data, "service.xml"), Path.Combine(m_dir, "service.xml"));
             string chart = File.ReadAllText(Path.Combine(data, "dex", "chart.xml"));
             File.WriteAllText(Path.Combine(m_dir, "dex", "chart.xml"), Regex.Replace(chart, "<FILE>.*?</FILE>", "<FILE>" + Path.Combine(m_dir, "chart.png") + "</FILE>"));
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = FreePort();
             ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\" --helper \"{3}\"",
                 Path.Combine(root, "stubs", "MonitorService", "bin", "Release", "MonitorService.exe"), port, Path.Combine(m_dir, "service.xml"),
                 Path.Combine(root, "002_BraviRa", "src", "BraviRa", "bin", "Release", "BraviRa.exe")));

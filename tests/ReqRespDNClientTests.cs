@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Security;
-using System.Net.Sockets;
 using System.Threading;
 using ReqRespDNClient;
 using Xunit;
@@ -25,10 +24,7 @@ namespace Tests
         {
             Directory.CreateDirectory(m_dir);
             File.WriteAllText(Path.Combine(m_dir, "data.xml"), Data);
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            m_port = (ushort)((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            m_port = (ushort)CommandLoopTests.FreePort();
             m_server = new MonitorService.Server(m_port, Path.Combine(m_dir, "data.xml"));
             m_server.Start();
             Request.sHostServer = "http://127.0.0.1";
