@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Net;
 using BraviRa;
 using CommandLine.Utility;
 using ReqRespDNClient;
