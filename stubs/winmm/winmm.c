@@ -12,6 +12,7 @@
 #include <string.h>
 
 #define MMSYSERR_NOERROR 0
+#define MMSYSERR_INVALHANDLE 5
 #define MMSYSERR_NODRIVER 6
 #define WHDR_DONE 0x01
 #define WHDR_PREPARED 0x02
@@ -61,6 +62,8 @@ int waveOutRestart(FILE *hwo) { return MMSYSERR_NOERROR; }
 
 int waveOutClose(FILE *hwo)
 {
+	if (!hwo)
+		return MMSYSERR_INVALHANDLE;
 	fclose(hwo);
 	return MMSYSERR_NOERROR;
 }
