@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using BraviRa;
 using CommandLine.Utility;
 using ReqRespDNClient;
@@ -59,7 +61,7 @@ namespace Tests
         }
 
         // What the service stand-in printed (one line per request) while the action ran.
-        static string ServiceLog(Action a)
+        internal static string ServiceLog(Action a)
         {
             TextWriter old = Console.Out;
             StringWriter w = new StringWriter();
@@ -113,7 +115,7 @@ namespace Tests
             Assert.Equal(new[] { "u", "d", "p" }, new[] { o.TargetUsername, o.TargetDomain, o.TargetPassword });
             // VARCOUNT 2: VAR2 is not read
             Assert.Equal(new[] { "a", "b", "" }, new[] { o.Var0, o.Var1, o.Var2 });
-            Assert.True(o.m_bAllowCredsAccess && o.m_bSkipImpersonate);
+            Assert.True(o.m_bSkipImpersonate);
         }
 
         [Theory]
@@ -123,7 +125,7 @@ namespace Tests
         public void ScriptObjFlagsAreOnOnlyForOne(string flags)
         {
             PSMonScriptObj o = new PSMonScriptObj(false, "<USER>u</USER><DOMAIN>d</DOMAIN><PASSWORD>p</PASSWORD>" + flags);
-            Assert.False(o.m_bAllowCredsAccess || o.m_bSkipImpersonate);
+            Assert.False(o.m_bSkipImpersonate);
             Assert.Equal(new[] { "Not Available", "Not Available", "Not Available" }, new[] { o.TargetUsername, o.TargetDomain, o.TargetPassword });
         }
 
@@ -134,11 +136,14 @@ namespace Tests
             uint statID = o.GetStatID("FreePercent");
             Assert.True(statID > 0);
             Assert.Equal(statID, o.GetStatID("FreePercent"));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             string log = ServiceLog(() => o.RecordStat(statID, 1.5f));
-            Assert.Contains(string.Format("RID 249 RC 0 <STATID>{0}</STATID><VAL>{1}</VAL>", statID, 1.5f.ToString("F7")), log);
+            Thread.CurrentThread.CurrentCulture = culture;
+            Assert.Contains(string.Format("RID 249 RC 0 <STATID>{0}</STATID><VAL>1.5000000</VAL>", statID), log);
             Assert.Equal("42", o.GetValue("LastFree"));
-            o.StoreValue("LastFree", "17");
-            Assert.Equal("17", o.GetValue("LastFree"));
+            o.StoreValue("LastFree", "<17 & more>");
+            Assert.Equal("<17 & more>", o.GetValue("LastFree"));
             Assert.Equal("", o.GetValue("Never"));
         }
 
@@ -162,8 +167,8 @@ namespace Tests
         public void ScriptObjMailLogCredentialsAndListsReachTheService()
         {
             PSMonScriptObj o = new PSMonScriptObj(false, Settings(""));
-            string log = ServiceLog(() => { o.SendMail("to@x", "from@x", "subj", "body"); o.ToLog("hello"); });
-            Assert.Contains("RID 252 RC 0 <TO>to@x</TO><FROM>from@x</FROM><SUBJECT>subj</SUBJECT><BODY>body</BODY>", log);
+            string log = ServiceLog(() => { o.SendMail("to@x", "from@x", "subj", "<b>a & b</b>"); o.ToLog("hello"); });
+            Assert.Contains("RID 252 RC 0 <TO>to@x</TO><FROM>from@x</FROM><SUBJECT>subj</SUBJECT><BODY>&lt;b&gt;a &amp; b&lt;/b&gt;</BODY>", log);
             Assert.Contains("RID 350 RC 0 <MSG>MONITOR_SCRIPT_LOG: hello</MSG>", log);
             string u, d, p;
             Assert.True(o.GetCredentials("WEB01", PSMonScriptObj.CredType.Windows, out u, out d, out p));
@@ -232,6 +237,14 @@ namespace Tests
             Assert.StartsWith("<ERRCOUNT>1</ERRCOUNT><Obj-Error><ERRINFO>", put);
             Assert.Contains("NoSuchMethod", put);
             Assert.Equal("done", new PSMonScriptObj(false, Settings("")).GetValue("FromAction"));
+        }
+
+        [Fact]
+        public void PshellScriptCannotOpenTheCredentials()
+        {
+            string put;
+            Run(true, Settings("$obj.m_bAllowCredsAccess = $true\n$obj.Details = $obj.TargetPassword"), out put);
+            Assert.Contains("<DETAILS>Not Available</DETAILS>", put);
         }
 
         // A user is logged on unless SKIPIMPERSONATE is 1 or none is given; that fails here (and under Mono always).

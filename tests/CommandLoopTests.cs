@@ -108,7 +108,7 @@ namespace Tests
         public void B2_B3_SetSessionID_UnknownCommand_UnknownKey()
         {
             List<string> lines;
-            Assert.Equal(0u, Run("SETSSID|-SESSID=loop-session", out lines));
+            Assert.Equal(0u, Run("SETSSID|-X=1  -SESSID=loop-session", out lines));
             Assert.Equal(0u, Run("CHART|-DEXID=101", out lines));
             Assert.Contains(lines, x => x.StartsWith("RID 35 RC 0 [SID loop-session] <DEXID>101</DEXID>"));
             Assert.Equal(0xFFFFFFFCu, Run("NOSUCHCOMMAND|-X=1", out lines));

@@ -137,6 +137,9 @@ namespace Tests
             Assert.True(new Request().SendExternalAPIRequest("GET_SERVER_LIST", "GID=0&ALL=1&XML=1", ref data, false, "test"));
             Assert.Contains("<server id=\"5\" name=\"C5\"", data);
             Assert.Contains("<server id=\"6\" name=\"C6\"", data);
+            // with retry on error, a call that succeeds is sent once
+            string log = BraviRaTests.ServiceLog(() => new Request().SendExternalAPIRequest("GET_SERVER_LIST", "GID=0", ref data, true, "test"));
+            Assert.Equal(2, log.Split(new[] { "API GET_SERVER_LIST" }, StringSplitOptions.None).Length);
         }
 
         [Fact]
@@ -194,7 +197,8 @@ namespace Tests
 
         [Theory]
         [InlineData(SslPolicyErrors.None, true)]
-        [InlineData(SslPolicyErrors.RemoteCertificateNameMismatch | SslPolicyErrors.RemoteCertificateChainErrors, true)]
+        [InlineData(SslPolicyErrors.RemoteCertificateNameMismatch, false)]
+        [InlineData(SslPolicyErrors.RemoteCertificateChainErrors, false)]
         [InlineData(SslPolicyErrors.RemoteCertificateNotAvailable, false)]
         public void R7_ValidateServerCertificate(SslPolicyErrors errors, bool expected)
         {

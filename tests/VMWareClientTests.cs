@@ -88,6 +88,12 @@ namespace Tests
             host.QueryVirtualMachineInformation(ref m_log);
             Assert.Equal(3, host.VirtualMachineCount);
             Assert.Equal(1, host.RunningVirtualMachineCount);
+            File.WriteAllText(Path.Combine(m_dir, "esx-t2.xml"), HostXml.Substring(0, HostXml.IndexOf("<vm ")) + "</host>");
+            VMWareHost empty = new VMWareHost("esx-t2");
+            empty.Connect();
+            Assert.True(empty.Login("admin", "secret", ref m_log));
+            empty.QueryVirtualMachineInformation(ref m_log);
+            Assert.Equal(0, empty.VirtualMachineCount);
         }
 
         [Fact]

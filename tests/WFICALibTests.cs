@@ -144,6 +144,13 @@ namespace Tests
             p.remove_OnMouseUp((b, m, x, y) => Log("up"));
             m_control.Fire("_IMouseEvents", "OnMouseDown", 1, 0, 9, 9);
             Assert.Equal(new[] { "down 9" }, m_log);
+            // Providers that never had a handler have no list yet.
+            new _IMouseEvents_EventProvider(m_control).remove_OnDoubleClick(() => { });
+            new _IScreenShotEvents_EventProvider(m_control).remove_OnUpdate(d => { });
+            new _ISessionEvents_EventProvider(m_control).remove_OnPingAck((i, t) => { });
+            new _IKeyboardEvents_EventProvider(m_control).remove_OnKeyDown((k, m) => { });
+            new _IWindowEvents_EventProvider(m_control).remove_OnSize((w, h) => { });
+            new _IICAClientEvents_EventProvider(m_control).remove_OnConnect(() => { });
         }
 
         [Fact]

@@ -60,7 +60,7 @@ namespace WFICALib
 				// The count is read once before the loop. This only works because the loop always
 				// breaks right after the single RemoveAt, so the index never passes the shrunken
 				// list.
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -84,8 +84,8 @@ namespace WFICALib
 							Marshal.ReleaseComObject(m_ConnectionPoint);
 							m_ConnectionPoint = null;
 							// While this field is null, a remove_ call made before any add_, or
-							// after the last handler is gone, fails on the Count read at the top
-							// of the method.
+							// after the last handler is gone, reads a count of 0 and changes
+							// nothing.
 							m_aEventSinkHelpers = null;
 						}
 						break;
@@ -117,7 +117,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -162,7 +162,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -207,7 +207,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{

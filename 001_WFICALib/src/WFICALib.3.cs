@@ -146,7 +146,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 // No match leaves the list and the connection unchanged, so removing a handler
                 // that was never added has no effect.
@@ -225,7 +225,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -508,7 +508,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -565,7 +565,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -620,7 +620,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -675,7 +675,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -730,7 +730,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -785,7 +785,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -840,7 +840,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -895,7 +895,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -950,7 +950,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {
@@ -1005,7 +1005,7 @@ namespace WFICALib
             System.Threading.Monitor.Enter(this);
             try
             {
-                int eventSinkCount = m_aEventSinkHelpers.Count;
+                int eventSinkCount = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 int pos = 0;
                 while ((pos < eventSinkCount))
                 {

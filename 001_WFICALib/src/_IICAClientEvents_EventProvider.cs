@@ -46,7 +46,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -91,7 +91,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -136,7 +136,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -181,7 +181,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -226,7 +226,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -271,7 +271,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -316,7 +316,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -361,7 +361,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -406,7 +406,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -451,7 +451,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -496,7 +496,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -541,7 +541,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -586,7 +586,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -631,7 +631,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -676,7 +676,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -721,7 +721,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -766,7 +766,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -811,7 +811,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -856,7 +856,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -901,7 +901,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -946,7 +946,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -991,7 +991,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1036,7 +1036,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1081,7 +1081,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1126,7 +1126,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1171,7 +1171,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1216,7 +1216,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1261,7 +1261,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1306,7 +1306,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1351,7 +1351,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1396,7 +1396,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1441,7 +1441,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1486,7 +1486,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1531,7 +1531,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1576,7 +1576,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1621,7 +1621,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1666,7 +1666,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
@@ -1711,7 +1711,7 @@ namespace WFICALib
 		{
 			lock(this)
 			{
-				int aSinkHelperCount = m_aEventSinkHelpers.Count;
+				int aSinkHelperCount = m_aEventSinkHelpers == null ? 0 : m_aEventSinkHelpers.Count;
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{

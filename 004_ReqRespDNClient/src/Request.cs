@@ -363,12 +363,14 @@ namespace ReqRespDNClient
             RecordErrMsg(String.Format("SendExternalAPIRequest[{0}]", caller), "No sessionID to send");
           }
 
-          WebResponse response = httpReq.GetResponse();
-          StreamReader sr = new StreamReader(response.GetResponseStream(),
-              new UTF8Encoding());
-          returnedData = sr.ReadToEnd();
-          bSucceeded = true;
-          response.Close();
+          using (WebResponse response = httpReq.GetResponse())
+          {
+            StreamReader sr = new StreamReader(response.GetResponseStream(),
+                new UTF8Encoding());
+            returnedData = sr.ReadToEnd();
+            bSucceeded = true;
+            response.Close();
+          }
           lock (cookieContainer)
           {
             CookieCollection cookies = httpReq.CookieContainer.GetCookies(uri);
@@ -383,7 +385,7 @@ namespace ReqRespDNClient
           RecordErrMsg(String.Format("SendExternalAPIRequest[{0}]", caller), buf.ToString());
         }
 
-        if (!bRetryOnError)
+        if (!bRetryOnError || bSucceeded)
         {
           break;
         }
@@ -497,17 +499,22 @@ namespace ReqRespDNClient
 
           if (0 != textBytes.Length)
           {
-            Stream reqStream = httpReq.GetRequestStream();
-            reqStream.Write(textBytes, 0, textBytes.Length);
-            reqStream.Close();
+            using (Stream reqStream = httpReq.GetRequestStream())
+            {
+              reqStream.Write(textBytes, 0, textBytes.Length);
+              reqStream.Close();
+            }
           }
 
-          WebResponse response = httpReq.GetResponse();
-          StreamReader sr = new StreamReader(response.GetResponseStream(),
-              new UTF8Encoding());
+          String dataIn;
+          using (WebResponse response = httpReq.GetResponse())
+          {
+            StreamReader sr = new StreamReader(response.GetResponseStream(),
+                new UTF8Encoding());
 
-          String dataIn = sr.ReadToEnd();
-          response.Close();
+            dataIn = sr.ReadToEnd();
+            response.Close();
+          }
 
           lock (cookieContainer)
           {
@@ -646,9 +653,8 @@ namespace ReqRespDNClient
         X509Chain chain,
         SslPolicyErrors sslPolicyErrors)
     {
-      if ((sslPolicyErrors & ~(SslPolicyErrors.RemoteCertificateNameMismatch | SslPolicyErrors.RemoteCertificateChainErrors)) == 0)
+      if (sslPolicyErrors == SslPolicyErrors.None)
       {
-        // also allow RemoteCertificateNameMismatch or RemoteCertificateChainErrors through.
         return true;
       }
 
@@ -742,7 +748,8 @@ namespace ReqRespDNClient
               }
               catch (Exception)
               {
-                // There's nothing we can do if we can't record errors.
+                // The log is left as it is when it could not be copied.
+                throw;
               }
               finfo.Delete();
               finfo = new FileInfo(sLogFilePath + ".tmp");
@@ -903,8 +910,10 @@ namespace ReqRespDNClient
                 {
                   AddVersionToList(ref returnVals, name);
                 }
+                subKey.Close();
               }
             }
+            versionKey.Close();
           }
         }
       }

@@ -119,9 +119,16 @@ namespace MonitorService
             {
                 lock (m_async)
                 {
-                    if (!uint.TryParse(ServiceData.Field(payload, "ASYNCREQID"), out asyncID) || !m_async.TryGetValue(asyncID, out task))
+                    try
                     {
-                        return new Reply(Request.rrCode.E_BAD_OR_MISSING_PARAMS, "");
+                        if (!uint.TryParse(ServiceData.Field(payload, "ASYNCREQID"), out asyncID) || !m_async.TryGetValue(asyncID, out task))
+                        {
+                            return new Reply(Request.rrCode.E_BAD_OR_MISSING_PARAMS, "");
+                        }
+                    }
+                    catch (System.Xml.XmlException)
+                    {
+                        return new Reply(Request.rrCode.E_MALFORMED_DATA, "");
                     }
                 }
             }

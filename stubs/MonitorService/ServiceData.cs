@@ -51,9 +51,17 @@ namespace MonitorService
             }
         }
 
-        // The text between <name> and </name> as the caller wrote it (for DATA, up to the last </DATA>); null if missing.
+        // The text of the payload's element <name>, the payload read as XML (a malformed one throws XmlException);
+        // for DATA the text between <DATA> and the last </DATA> as the caller wrote it. Null if missing.
         public static string Field(string payload, string name, bool toLast = false)
         {
+            if (!toLast)
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml("<payload>" + payload + "</payload>");
+                XmlElement field = doc.DocumentElement[name];
+                return (field == null) ? null : field.InnerText;
+            }
             string start = "<" + name + ">", end = "</" + name + ">";
             int a = payload.IndexOf(start);
             if (a < 0)
@@ -209,7 +217,7 @@ namespace MonitorService
             case 249:
                 double value;
                 val = Field(p, "VAL");
-                if (!UInt(p, "STATID", out id) || val == null || !double.TryParse(val.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                if (!UInt(p, "STATID", out id) || val == null || !double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                 {
                     return Fail(missing);
                 }

@@ -55,6 +55,7 @@ namespace BraviRa
 			catch (Exception e)
 			{
 				e.ToString();
+				returnedString = returnedString + String.Format("Failed to Acknowledge Alert. [Error ID:{0}; Acknowledge By:{1}]", errID, ackedBy);
 			}
 			return returnedString;
 		}

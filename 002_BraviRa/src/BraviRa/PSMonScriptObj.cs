@@ -147,9 +147,9 @@ namespace BraviRa
 		private string m_varsXML;
 		private string m_script;
 		/// <summary>
-		/// Public and mutable, so a script can set this itself and open the Target* properties.
+		/// Set only from the settings archive (AC), so a script cannot open the Target* properties itself.
 		/// </summary>
-		public bool m_bAllowCredsAccess = false;
+		private bool m_bAllowCredsAccess = false;
 		public bool m_bSkipImpersonate = false;
 		#endregion Member Variables
 
@@ -565,9 +565,9 @@ namespace BraviRa
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Sending Data from RecordStat [MONID:{0}; STATID:{1}]", MonID, statID));
 
-			// "F7" writes seven decimals, so 1.5f becomes "1.5000000". ToString follows the
-			// current culture, so a comma decimal separator can appear.
-			string Body = String.Format("<STATID>{0}</STATID><VAL>{1}</VAL>", System.Convert.ToString(statID), objectValue.ToString("F7"));
+			// "F7" writes seven decimals, so 1.5f becomes "1.5000000", always with a '.' whatever
+			// the current culture.
+			string Body = String.Format("<STATID>{0}</STATID><VAL>{1}</VAL>", System.Convert.ToString(statID), objectValue.ToString("F7", System.Globalization.CultureInfo.InvariantCulture));
 
 			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_PS_RECORDSTAT, Body, ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
@@ -623,7 +623,7 @@ namespace BraviRa
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Setting Custom Value for CustomProp. [CID:{0}; NAME:{1}; DATA:{2}]", computerID, propName, reply));
 
-			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_SET_CUSTOM_PROP, String.Format("<TYPE>C</TYPE><ID>{0}</ID><NAME>{1}</NAME><VAL>{2}</VAL>", computerID, propName, propVal), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_SET_CUSTOM_PROP, String.Format("<TYPE>C</TYPE><ID>{0}</ID><NAME>{1}</NAME><VAL>{2}</VAL>", computerID, propName, System.Security.SecurityElement.Escape(propVal)), ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Set Custom Value for CustomProp. [CID:{0}; NAME:{1}; VAL:{2}; RETURN CODE:{3}; DATA:{4}]", computerID, propName, propVal, retCode, reply));
 				return;
@@ -655,7 +655,7 @@ namespace BraviRa
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Setting Status for Monitor. [MONID:{0}; STATUS:{1}; DATA:{2}]", monitorID, Convert.ToInt16(monStatus), reply));
 
-			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_SET_MONITOR_STATUS, String.Format("<MID>{0}</MID><STAT>{1}</STAT><DESC>{2}</DESC><CALLER>{3}</CALLER><CALLERID>{4}</CALLERID>", monitorID, Convert.ToInt16(monStatus), (statusText), m_monTitle, m_monID), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_SET_MONITOR_STATUS, String.Format("<MID>{0}</MID><STAT>{1}</STAT><DESC>{2}</DESC><CALLER>{3}</CALLER><CALLERID>{4}</CALLERID>", monitorID, Convert.ToInt16(monStatus), System.Security.SecurityElement.Escape(statusText), m_monTitle, m_monID), ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Set Status for Monitor. [MONID:{0}; STATUS:{1}; STATUSTEXT:{2}; RETURN CODE:{3}; DATA:{4}]", monitorID, Convert.ToInt16(monStatus), statusText, retCode, reply));
 				return;
@@ -739,7 +739,7 @@ namespace BraviRa
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Sending Email Inforamtion. [TO:{0}; FROM:{1}]", toAddress, fromAddress));
 
-			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_SEND_EMAIL, String.Format("<TO>{0}</TO><FROM>{1}</FROM><SUBJECT>{2}</SUBJECT><BODY>{3}</BODY>", toAddress, fromAddress, emailSubject, emailBody), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_SEND_EMAIL, String.Format("<TO>{0}</TO><FROM>{1}</FROM><SUBJECT>{2}</SUBJECT><BODY>{3}</BODY>", System.Security.SecurityElement.Escape(toAddress), System.Security.SecurityElement.Escape(fromAddress), System.Security.SecurityElement.Escape(emailSubject), System.Security.SecurityElement.Escape(emailBody)), ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Send Email Information to the service from SendMail. [TO:{0}; FROM:{1}; RETURN CODE:{2}]", toAddress, fromAddress, retCode));
 				return;
@@ -762,7 +762,7 @@ namespace BraviRa
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Sending StoreValue to Service. [MONID:{0}; NAME:{1}]", MonID, name));
 			// The trailing space after </VAL> is part of the body sent to the service.
-			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_PS_STORESCRIPTDATA, String.Format("<MONID>{0}</MONID><NAME>{1}</NAME><VAL>{2}</VAL> ", MonID, name, value), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_PS_STORESCRIPTDATA, String.Format("<MONID>{0}</MONID><NAME>{1}</NAME><VAL>{2}</VAL> ", MonID, name, System.Security.SecurityElement.Escape(value)), ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Send StoreValue to Service. [MONID:{0}; NAME:{1}; RETURN CODE:{2}]", MonID, name, retCode));
 				return;
@@ -804,12 +804,14 @@ namespace BraviRa
 
 				string Status = "";
 
-				// Assumes the reply contains <STAT>…</STAT>. If <STAT> is missing, IndexOf returns
-				// -1 and parsing starts 5 characters in. If </STAT> is missing, Substring throws,
-				// and a non-numeric status makes ToUInt16 throw. None of this is caught here.
-				Status = retString.Substring(retString.IndexOf(beginTag) + beginTag.Length);
-				// Any 16-bit number is cast into the enum even if no member has that value.
-				retReturn = (MonitorStatusCodes)Convert.ToUInt16(Status.Substring(0, Status.IndexOf(endTag)));
+				// A reply without <STAT>…</STAT>, or with a failing code, leaves the status unknown.
+				// A non-numeric status makes ToUInt16 throw, which is not caught here.
+				if ((retCode == ReqRespDNClient.Request.rrCode.RR_SUCCESS) && (retString.IndexOf(beginTag) != -1) && (retString.IndexOf(endTag) != -1))
+				{
+					Status = retString.Substring(retString.IndexOf(beginTag) + beginTag.Length);
+					// Any 16-bit number is cast into the enum even if no member has that value.
+					retReturn = (MonitorStatusCodes)Convert.ToUInt16(Status.Substring(0, Status.IndexOf(endTag)));
+				}
 			}
 
 			return retReturn;
@@ -829,7 +831,7 @@ namespace BraviRa
 			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.RR_SUCCESS;
 
-			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_TO_LOG, String.Format("<MSG>{0}</MSG>", log), ref retString, ref retCode, true, "PSMonScriptObj"))
+			if (!m_Request.SendRequest((uint)PSMonScriptObj.RID_TO_LOG, String.Format("<MSG>{0}</MSG>", System.Security.SecurityElement.Escape(log)), ref retString, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to send Monitor ToLog to Service. [MONID:{0}; RETURN CODE:{1}]", MonID, retCode));
 				return;

@@ -467,11 +467,11 @@ namespace BraviRa
                             case ' ':
                                 if (inDoubleQuoteSection == false)
                                 {
-                                    if (strIndex > prevIndex + 1)
+                                    if (strIndex > prevIndex)
                                     {
                                         targs.Add(str.Substring(prevIndex, strIndex - prevIndex));
-                                        prevIndex = strIndex + 1;
                                     }
+                                    prevIndex = strIndex + 1;
                                 }
                                 break;
                             case '\"':
@@ -479,7 +479,7 @@ namespace BraviRa
                                 break;
                         }
                     }
-                    if (strIndex > prevIndex + 1)
+                    if (strIndex > prevIndex)
                     {
                         targs.Add(str.Substring(prevIndex, strIndex - prevIndex));
                     }
@@ -616,6 +616,7 @@ namespace BraviRa
                     catch (Exception)
                     {
                         ReqRespDNClient.Request.RecordErrMsg("HandleGetFullESXInfo - cached connection not valid - will create new connection", "");
+                        esxHost.Disconnect();
                         esxHost = null;
                     }
                 }
@@ -624,7 +625,7 @@ namespace BraviRa
                     statusMessage = "initing new host";
                     esxHost = new VMWareHost(server);
                     esxHost.AutomaticallyRefreshStaleConnection = true;
-                    esxHost.IgnoreCertificateErrors = true;
+                    esxHost.IgnoreCertificateErrors = false;
                     ReqRespDNClient.Request.RecordErrMsg("HandleGetFullESXInfo - creating new connection", "");
                     try
                     {
@@ -966,7 +967,7 @@ namespace BraviRa
                     {
                         hostObj = new VMWareHost(server);
                         hostObj.AutomaticallyRefreshStaleConnection = true;
-                        hostObj.IgnoreCertificateErrors = true;
+                        hostObj.IgnoreCertificateErrors = false;
                         ReqRespDNClient.Request.RecordErrMsg("HandleGetESXInfo - creating new connection", "");
                         try
                         {

@@ -249,6 +249,7 @@ namespace VMWareClient
                 if (oca == null)
                 {
                     log += "\r\nQueryVariableHostInformation got null properties";
+                    throw new InvalidOperationException("QueryVariableHostInformation got null properties");
                 }
             }
             catch (System.Net.WebException e)
@@ -256,6 +257,7 @@ namespace VMWareClient
                 log += string.Format("\r\nQueryVariableHostInformation exception: {0} - {1}",  e.Message, e.StackTrace);
                 if (e.Message == "The operation has timed out")
                     throw new TimeoutException();
+                throw;
             }
 
             this.PopulateVariableHostInformation(oca[0], ref log);
@@ -291,6 +293,7 @@ namespace VMWareClient
                 log += string.Format("\r\nQueryStaticHostInformation exception: {0} {1}", e.Message, e.StackTrace);
                 if (e.Message == "The operation has timed out")
                     throw new TimeoutException();
+                throw;
             }
 
             PopulateStaticHostInformation(oca[0], ref log);
@@ -458,9 +461,11 @@ namespace VMWareClient
                 
                 if (e.Message == "The operation has timed out")
                     throw new TimeoutException();
+                throw;
             }
 
-            PopulateVirtualMachineInformation(oca, ref log);
+            // No result is a host without virtual machines.
+            PopulateVirtualMachineInformation(oca ?? new ObjectContent[0], ref log);
         }
 
         private void PopulateVirtualMachineInformation(IEnumerable<ObjectContent> virtualMachineContent, ref string log)
@@ -844,9 +849,11 @@ namespace VMWareClient
         {
             if (_service == null)
                 return;
+            Logout();
             _service.Dispose();
             _service = null;
             _sic = null;
+            _svcRef = null;
         }
 
         private bool CertificateValidation(object sender, X509Certificate cert, X509Chain chain,
