@@ -921,7 +921,7 @@ namespace BraviRa
                 {
                     VMWareHost hostObj = new VMWareHost(server);
                     hostObj.AutomaticallyRefreshStaleConnection = true;
-                    hostObj.IgnoreCertificateErrors = true;
+                    hostObj.IgnoreCertificateErrors = false;
                     bool connectionOK = false;
                     try
                     {
