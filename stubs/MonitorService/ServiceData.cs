@@ -69,7 +69,7 @@ namespace MonitorService
                 return null;
             }
             a += start.Length;
-            int b = toLast ? payload.LastIndexOf(end) : payload.IndexOf(end, a);
+            int b = payload.LastIndexOf(end);
             return (b < a) ? null : payload.Substring(a, b - a);
         }
 
