@@ -56,7 +56,7 @@ namespace Tests
             int port = FreePort();
             ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\" --helper \"{3}\"",
                 Path.Combine(root, "stubs", "MonitorService", "bin", "Release", "MonitorService.exe"), port, Path.Combine(m_dir, "service.xml"),
-                Path.Combine(root, "002_BraviRa", "src", "BraviRa", "bin", "Release", "BraviRa.exe")));
+                Path.Combine(root, "BraviRa", "bin", "Release", "BraviRa.exe")));
             psi.UseShellExecute = false;
             psi.RedirectStandardInput = true;
             psi.RedirectStandardOutput = true;
@@ -187,7 +187,7 @@ namespace Tests
         public void B1_RunCheck_WaitsOnTheStartTestBox()
         {
             ProcessStartInfo psi = new ProcessStartInfo("timeout", "-k 5 8 xvfb-run -a mono \"" +
-                Path.Combine(CommandLoopTests.Root(), "002_BraviRa", "src", "BraviRa", "bin", "Release", "BraviRa.exe") + "\" -RUN-CHECK");
+                Path.Combine(CommandLoopTests.Root(), "BraviRa", "bin", "Release", "BraviRa.exe") + "\" -RUN-CHECK");
             psi.UseShellExecute = false;
             using (Process p = Process.Start(psi))
             {

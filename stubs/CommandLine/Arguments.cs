@@ -1,5 +1,5 @@
 // Stand-in for the outside code CommandLine.Utility.Arguments (command-line parameter parser),
-// written from its callers in 002_BraviRa: -KEY=value, -KEY value, --KEY, /KEY:value.
+// written from its callers in BraviRa: -KEY=value, -KEY value, --KEY, /KEY:value.
 using System.Collections.Generic;
 
 namespace CommandLine.Utility

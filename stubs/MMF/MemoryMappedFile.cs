@@ -1,5 +1,5 @@
 // Stand-in for the outside code MMF (MemoryMappedFile, MapAccess, MapViewStream), written from its
-// callers in 002_BraviRa on System.IO.MemoryMappedFiles: opens a named map and a view of it.
+// callers in BraviRa on System.IO.MemoryMappedFiles: opens a named map and a view of it.
 using System.IO;
 using System.IO.MemoryMappedFiles;
 

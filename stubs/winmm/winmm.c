@@ -1,5 +1,5 @@
 /* Stand-in for the Windows sound device behind winmm.dll, built as libwinmm.so (Mono maps
- * DllImport("winmm.dll") to it). Only the entry points 002_BraviRa's PLAYWAVE1 (NAudio's
+ * DllImport("winmm.dll") to it). Only the entry points BraviRa's PLAYWAVE1 (NAudio's
  * WaveOutEvent) and PLAYWAVE2 (PlaySoundW) call. "Playing" appends the sound bytes received to the
  * file named by the environment variable WINMM_STANDIN_OUT; without it there is no device.
  * Each buffer is played at once: waveOutWrite marks its header done (WHDR_DONE). The CALLBACK_EVENT
