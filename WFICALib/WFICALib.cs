@@ -458,7 +458,7 @@ namespace WFICALib
             System.Guid g;
             g = new System.Guid(new byte[] {0xe9, 0x16, 0x5a, 0x78, 0x42, 0x4e, 0x87, 0x4c, 0x84, 0xad, 0xbf, 0xb4, 0xa6, 0x05, 0x70, 0xa3});
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out tp);
-            this.m_ConnectionPoint = (System.Runtime.InteropServices.UCOMIConnectionPoint)tp;
+            this.m_ConnectionPoint = tp;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -527,7 +527,7 @@ namespace WFICALib
                             // cleared, so the next add runs Init again.
                             if (count <= 1)
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -572,7 +572,7 @@ namespace WFICALib
                         }
                         while (index < count);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                 }
             }
             catch (System.Exception)
@@ -663,7 +663,7 @@ namespace WFICALib
             System.Guid g;
             g = new System.Guid(new byte[] {0xdb, 0x31, 0xfd, 0x24, 0x60, 0x35, 120, 0x4c, 0x89, 80, 0x30, 240, 0x33, 0x52, 0xd8, 48});
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out tp);
-            this.m_ConnectionPoint = (System.Runtime.InteropServices.UCOMIConnectionPoint)tp;
+            this.m_ConnectionPoint = tp;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -716,7 +716,7 @@ namespace WFICALib
                             // kinds, not only OnWindowForeground sinks.
                             if (count <= 1)
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -773,7 +773,7 @@ namespace WFICALib
                             m_ConnectionPoint.Unadvise(eventSink.m_dwCookie);
                             if (count <= 1)
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -830,7 +830,7 @@ namespace WFICALib
                             m_ConnectionPoint.Unadvise(eventSink.m_dwCookie);
                             if (count <= 1)
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -887,7 +887,7 @@ namespace WFICALib
                             m_ConnectionPoint.Unadvise(eventSink.m_dwCookie);
                             if (count <= 1)
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                                 m_ConnectionPoint = null;
                                 m_aEventSinkHelpers = null;
                             }
@@ -927,7 +927,7 @@ namespace WFICALib
                         }
                         while (index < count);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject((object) m_ConnectionPoint);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                 }
             }
             catch (System.Exception)

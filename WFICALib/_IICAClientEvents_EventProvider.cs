@@ -19,7 +19,7 @@ namespace WFICALib
 			UCOMIConnectionPoint aCP;
 			Guid aEventIID = new Guid(new byte[] { 130, 111, 143, 35, 180, 184, 207, 17, 135, 113, 0, 160, 36, 84, 30, 227 });
 			m_ConnectionPointContainer.FindConnectionPoint(ref aEventIID, out aCP);
-			m_ConnectionPoint = (UCOMIConnectionPoint)aCP;
+			m_ConnectionPoint = aCP;
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 		
@@ -32,13 +32,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnSessionDetachDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnSessionDetachDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -50,12 +50,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnSessionDetachDelegate != null && aProader.m_OnSessionDetachDelegate.Equals(d))
+					if(aSinkHelper.m_OnSessionDetachDelegate != null && aSinkHelper.m_OnSessionDetachDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -77,13 +77,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnSessionAttachDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnSessionAttachDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -95,12 +95,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnSessionAttachDelegate != null && aProader.m_OnSessionAttachDelegate.Equals(d))
+					if(aSinkHelper.m_OnSessionAttachDelegate != null && aSinkHelper.m_OnSessionAttachDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -122,13 +122,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnSessionEventPendingDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnSessionEventPendingDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -140,12 +140,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnSessionEventPendingDelegate != null && aProader.m_OnSessionEventPendingDelegate.Equals(d))
+					if(aSinkHelper.m_OnSessionEventPendingDelegate != null && aSinkHelper.m_OnSessionEventPendingDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -167,13 +167,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnSessionSwitchDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnSessionSwitchDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -185,12 +185,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnSessionSwitchDelegate != null && aProader.m_OnSessionSwitchDelegate.Equals(d))
+					if(aSinkHelper.m_OnSessionSwitchDelegate != null && aSinkHelper.m_OnSessionSwitchDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -212,13 +212,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnLogoffSessionsFailedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnLogoffSessionsFailedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -230,12 +230,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnLogoffSessionsFailedDelegate != null && aProader.m_OnLogoffSessionsFailedDelegate.Equals(d))
+					if(aSinkHelper.m_OnLogoffSessionsFailedDelegate != null && aSinkHelper.m_OnLogoffSessionsFailedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -257,13 +257,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnLogoffSessionsDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnLogoffSessionsDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -275,12 +275,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnLogoffSessionsDelegate != null && aProader.m_OnLogoffSessionsDelegate.Equals(d))
+					if(aSinkHelper.m_OnLogoffSessionsDelegate != null && aSinkHelper.m_OnLogoffSessionsDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -302,13 +302,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnDisconnectSessionsFailedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnDisconnectSessionsFailedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -320,12 +320,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnDisconnectSessionsFailedDelegate != null && aProader.m_OnDisconnectSessionsFailedDelegate.Equals(d))
+					if(aSinkHelper.m_OnDisconnectSessionsFailedDelegate != null && aSinkHelper.m_OnDisconnectSessionsFailedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -347,13 +347,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnDisconnectSessionsDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnDisconnectSessionsDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -365,12 +365,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnDisconnectSessionsDelegate != null && aProader.m_OnDisconnectSessionsDelegate.Equals(d))
+					if(aSinkHelper.m_OnDisconnectSessionsDelegate != null && aSinkHelper.m_OnDisconnectSessionsDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -392,13 +392,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowCloseRequestDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowCloseRequestDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -410,12 +410,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowCloseRequestDelegate != null && aProader.m_OnWindowCloseRequestDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowCloseRequestDelegate != null && aSinkHelper.m_OnWindowCloseRequestDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -437,13 +437,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowDisplayedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowDisplayedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -455,12 +455,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowDisplayedDelegate != null && aProader.m_OnWindowDisplayedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowDisplayedDelegate != null && aSinkHelper.m_OnWindowDisplayedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -482,13 +482,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowHiddenDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowHiddenDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -500,12 +500,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowHiddenDelegate != null && aProader.m_OnWindowHiddenDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowHiddenDelegate != null && aSinkHelper.m_OnWindowHiddenDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -527,13 +527,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowFullscreenedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowFullscreenedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -545,12 +545,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowFullscreenedDelegate != null && aProader.m_OnWindowFullscreenedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowFullscreenedDelegate != null && aSinkHelper.m_OnWindowFullscreenedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -572,13 +572,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowRestoredDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowRestoredDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -590,12 +590,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowRestoredDelegate != null && aProader.m_OnWindowRestoredDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowRestoredDelegate != null && aSinkHelper.m_OnWindowRestoredDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -617,13 +617,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowMaximizedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowMaximizedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -635,12 +635,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowMaximizedDelegate != null && aProader.m_OnWindowMaximizedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowMaximizedDelegate != null && aSinkHelper.m_OnWindowMaximizedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -662,13 +662,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowMinimizedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowMinimizedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -680,12 +680,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowMinimizedDelegate != null && aProader.m_OnWindowMinimizedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowMinimizedDelegate != null && aSinkHelper.m_OnWindowMinimizedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -707,13 +707,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowUndockedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowUndockedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -725,12 +725,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowUndockedDelegate != null && aProader.m_OnWindowUndockedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowUndockedDelegate != null && aSinkHelper.m_OnWindowUndockedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -752,13 +752,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowDockedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowDockedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -770,12 +770,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowDockedDelegate != null && aProader.m_OnWindowDockedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowDockedDelegate != null && aSinkHelper.m_OnWindowDockedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -797,13 +797,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowDestroyedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowDestroyedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -815,12 +815,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowDestroyedDelegate != null && aProader.m_OnWindowDestroyedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowDestroyedDelegate != null && aSinkHelper.m_OnWindowDestroyedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -842,13 +842,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowCreatedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowCreatedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -860,12 +860,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowCreatedDelegate != null && aProader.m_OnWindowCreatedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowCreatedDelegate != null && aSinkHelper.m_OnWindowCreatedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -887,13 +887,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowMovedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowMovedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -905,12 +905,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowMovedDelegate != null && aProader.m_OnWindowMovedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowMovedDelegate != null && aSinkHelper.m_OnWindowMovedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -932,13 +932,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnWindowSizedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnWindowSizedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -950,12 +950,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnWindowSizedDelegate != null && aProader.m_OnWindowSizedDelegate.Equals(d))
+					if(aSinkHelper.m_OnWindowSizedDelegate != null && aSinkHelper.m_OnWindowSizedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -977,13 +977,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnChannelDataReceivedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnChannelDataReceivedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -995,12 +995,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnChannelDataReceivedDelegate != null && aProader.m_OnChannelDataReceivedDelegate.Equals(d))
+					if(aSinkHelper.m_OnChannelDataReceivedDelegate != null && aSinkHelper.m_OnChannelDataReceivedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1022,13 +1022,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnLogoffFailedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnLogoffFailedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1040,12 +1040,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnLogoffFailedDelegate != null && aProader.m_OnLogoffFailedDelegate.Equals(d))
+					if(aSinkHelper.m_OnLogoffFailedDelegate != null && aSinkHelper.m_OnLogoffFailedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1067,13 +1067,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnDisconnectFailedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnDisconnectFailedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1085,12 +1085,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnDisconnectFailedDelegate != null && aProader.m_OnDisconnectFailedDelegate.Equals(d))
+					if(aSinkHelper.m_OnDisconnectFailedDelegate != null && aSinkHelper.m_OnDisconnectFailedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1112,13 +1112,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnInitialPropDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnInitialPropDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1130,12 +1130,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnInitialPropDelegate != null && aProader.m_OnInitialPropDelegate.Equals(d))
+					if(aSinkHelper.m_OnInitialPropDelegate != null && aSinkHelper.m_OnInitialPropDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1157,13 +1157,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnConnectingDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnConnectingDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1175,12 +1175,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnConnectingDelegate != null && aProader.m_OnConnectingDelegate.Equals(d))
+					if(aSinkHelper.m_OnConnectingDelegate != null && aSinkHelper.m_OnConnectingDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1202,13 +1202,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnInitializingDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnInitializingDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1220,12 +1220,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnInitializingDelegate != null && aProader.m_OnInitializingDelegate.Equals(d))
+					if(aSinkHelper.m_OnInitializingDelegate != null && aSinkHelper.m_OnInitializingDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1247,13 +1247,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnICAFileFailedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnICAFileFailedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1265,12 +1265,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnICAFileFailedDelegate != null && aProader.m_OnICAFileFailedDelegate.Equals(d))
+					if(aSinkHelper.m_OnICAFileFailedDelegate != null && aSinkHelper.m_OnICAFileFailedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1292,13 +1292,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnICAFileDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnICAFileDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1310,12 +1310,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnICAFileDelegate != null && aProader.m_OnICAFileDelegate.Equals(d))
+					if(aSinkHelper.m_OnICAFileDelegate != null && aSinkHelper.m_OnICAFileDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1337,13 +1337,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnPublishedAppFailedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnPublishedAppFailedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1355,12 +1355,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnPublishedAppFailedDelegate != null && aProader.m_OnPublishedAppFailedDelegate.Equals(d))
+					if(aSinkHelper.m_OnPublishedAppFailedDelegate != null && aSinkHelper.m_OnPublishedAppFailedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1382,13 +1382,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnPublishedAppDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnPublishedAppDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1400,12 +1400,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnPublishedAppDelegate != null && aProader.m_OnPublishedAppDelegate.Equals(d))
+					if(aSinkHelper.m_OnPublishedAppDelegate != null && aSinkHelper.m_OnPublishedAppDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1427,13 +1427,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnDisconnectDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnDisconnectDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1445,12 +1445,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnDisconnectDelegate != null && aProader.m_OnDisconnectDelegate.Equals(d))
+					if(aSinkHelper.m_OnDisconnectDelegate != null && aSinkHelper.m_OnDisconnectDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1472,13 +1472,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnLogonFailedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnLogonFailedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1490,12 +1490,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnLogonFailedDelegate != null && aProader.m_OnLogonFailedDelegate.Equals(d))
+					if(aSinkHelper.m_OnLogonFailedDelegate != null && aSinkHelper.m_OnLogonFailedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1517,13 +1517,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnLogonDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnLogonDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1535,12 +1535,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnLogonDelegate != null && aProader.m_OnLogonDelegate.Equals(d))
+					if(aSinkHelper.m_OnLogonDelegate != null && aSinkHelper.m_OnLogonDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1562,13 +1562,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnConnectFailedDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnConnectFailedDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1580,12 +1580,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnConnectFailedDelegate != null && aProader.m_OnConnectFailedDelegate.Equals(d))
+					if(aSinkHelper.m_OnConnectFailedDelegate != null && aSinkHelper.m_OnConnectFailedDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1607,13 +1607,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnConnectDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnConnectDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1625,12 +1625,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnConnectDelegate != null && aProader.m_OnConnectDelegate.Equals(d))
+					if(aSinkHelper.m_OnConnectDelegate != null && aSinkHelper.m_OnConnectDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1652,13 +1652,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnClickDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnClickDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1670,12 +1670,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnClickDelegate != null && aProader.m_OnClickDelegate.Equals(d))
+					if(aSinkHelper.m_OnClickDelegate != null && aSinkHelper.m_OnClickDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1697,13 +1697,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IICAClientEvents_SinkHelper aProader = new _IICAClientEvents_SinkHelper();
+				_IICAClientEvents_SinkHelper aSinkHelper = new _IICAClientEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnReadyStateChangeDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnReadyStateChangeDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -1715,12 +1715,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnReadyStateChangeDelegate != null && aProader.m_OnReadyStateChangeDelegate.Equals(d))
+					if(aSinkHelper.m_OnReadyStateChangeDelegate != null && aSinkHelper.m_OnReadyStateChangeDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -1753,8 +1753,8 @@ namespace WFICALib
 						int aSinkHelperCount = m_aEventSinkHelpers.Count;
 						for(int i=0;i<aSinkHelperCount;++i)
 						{
-							_IICAClientEvents_SinkHelper aProader = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
-							m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+							_IICAClientEvents_SinkHelper aSinkHelper = (_IICAClientEvents_SinkHelper)m_aEventSinkHelpers[i];
+							m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						}
 						Marshal.ReleaseComObject(m_ConnectionPoint);
 					}

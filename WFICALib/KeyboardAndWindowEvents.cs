@@ -103,7 +103,7 @@ namespace WFICALib
             // FindConnectionPoint asks the container for the connection point of that IID. The
             // container is whatever object was passed to the constructor.
             m_ConnectionPointContainer.FindConnectionPoint(ref IID_Event, out tempConnectionPoint);
-            m_ConnectionPoint = ((System.Runtime.InteropServices.UCOMIConnectionPoint)(tempConnectionPoint));
+            m_ConnectionPoint = tempConnectionPoint;
             // A new list is created here, so the list exists exactly while a connection point is
             // held.
             m_aEventSinkHelpers = new System.Collections.ArrayList();
@@ -466,7 +466,7 @@ namespace WFICALib
 									65,
 									133});
             m_ConnectionPointContainer.FindConnectionPoint(ref IID_Event, out tempConnectionPoint);
-            m_ConnectionPoint = ((System.Runtime.InteropServices.UCOMIConnectionPoint)(tempConnectionPoint));
+            m_ConnectionPoint = tempConnectionPoint;
             // Helpers for all ten window events share this list. The last-sink check in each
             // remove method counts helpers of every event kind, not only its own.
             m_aEventSinkHelpers = new System.Collections.ArrayList();

@@ -21,7 +21,7 @@ namespace WFICALib
 			// The event IID is fixed and must match the interface _IMouseEvents_SinkHelper
 			// implements, otherwise FindConnectionPoint finds no such point.
 			m_ConnectionPointContainer.FindConnectionPoint(ref aEventIID, out aCP);
-			m_ConnectionPoint = (UCOMIConnectionPoint)aCP;
+			m_ConnectionPoint = aCP;
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 		
@@ -41,15 +41,15 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IMouseEvents_SinkHelper aProader = new _IMouseEvents_SinkHelper();
+				_IMouseEvents_SinkHelper aSinkHelper = new _IMouseEvents_SinkHelper();
 				int aCookie = 0;
 			
 				// The cookie from Advise is the only handle for a later Unadvise, so it is stored
 				// on the helper, which stays in the list until it is removed.
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnDoubleClickDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnDoubleClickDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -64,18 +64,18 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IMouseEvents_SinkHelper aProader = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IMouseEvents_SinkHelper aSinkHelper = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
 					// Equals on a delegate compares the target and the method, so a new delegate
 					// built from the same instance method still matches. Helpers made by the other
 					// add_ methods leave this slot null and are skipped.
-					if(aProader.m_OnDoubleClickDelegate != null && aProader.m_OnDoubleClickDelegate.Equals(d))
+					if(aSinkHelper.m_OnDoubleClickDelegate != null && aSinkHelper.m_OnDoubleClickDelegate.Equals(d))
 					{
 						// The helper is taken out of the list before Unadvise. If Unadvise throws,
 						// the list no longer holds the helper, even though the control may still
 						// call it.
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						// aSinkHelperCount is the count from before the removal, so a value of 1
 						// means the list is now empty. The connection point is then released and
 						// both fields are nulled, and the next add_ rebuilds them through Init.
@@ -103,13 +103,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IMouseEvents_SinkHelper aProader = new _IMouseEvents_SinkHelper();
+				_IMouseEvents_SinkHelper aSinkHelper = new _IMouseEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnMouseUpDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnMouseUpDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -121,12 +121,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IMouseEvents_SinkHelper aProader = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IMouseEvents_SinkHelper aSinkHelper = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnMouseUpDelegate != null && aProader.m_OnMouseUpDelegate.Equals(d))
+					if(aSinkHelper.m_OnMouseUpDelegate != null && aSinkHelper.m_OnMouseUpDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -148,13 +148,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IMouseEvents_SinkHelper aProader = new _IMouseEvents_SinkHelper();
+				_IMouseEvents_SinkHelper aSinkHelper = new _IMouseEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnMouseDownDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnMouseDownDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -166,12 +166,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IMouseEvents_SinkHelper aProader = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IMouseEvents_SinkHelper aSinkHelper = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnMouseDownDelegate != null && aProader.m_OnMouseDownDelegate.Equals(d))
+					if(aSinkHelper.m_OnMouseDownDelegate != null && aSinkHelper.m_OnMouseDownDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -193,13 +193,13 @@ namespace WFICALib
 					Init();
 				}
 			
-				_IMouseEvents_SinkHelper aProader = new _IMouseEvents_SinkHelper();
+				_IMouseEvents_SinkHelper aSinkHelper = new _IMouseEvents_SinkHelper();
 				int aCookie = 0;
 			
-				m_ConnectionPoint.Advise(aProader, out aCookie);
-				aProader.m_dwCookie = aCookie;
-				aProader.m_OnMoveDelegate = d;
-				m_aEventSinkHelpers.Add(aProader);
+				m_ConnectionPoint.Advise(aSinkHelper, out aCookie);
+				aSinkHelper.m_dwCookie = aCookie;
+				aSinkHelper.m_OnMoveDelegate = d;
+				m_aEventSinkHelpers.Add(aSinkHelper);
 			}
 		}
 		
@@ -211,12 +211,12 @@ namespace WFICALib
 			
 				for(int i=0;i<aSinkHelperCount;++i)
 				{
-					_IMouseEvents_SinkHelper aProader = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
+					_IMouseEvents_SinkHelper aSinkHelper = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
 					
-					if(aProader.m_OnMoveDelegate != null && aProader.m_OnMoveDelegate.Equals(d))
+					if(aSinkHelper.m_OnMoveDelegate != null && aSinkHelper.m_OnMoveDelegate.Equals(d))
 					{
 						m_aEventSinkHelpers.RemoveAt(i);
-						m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+						m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						if(aSinkHelperCount <= 1)
 						{
 							Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -253,8 +253,8 @@ namespace WFICALib
 						int aSinkHelperCount = m_aEventSinkHelpers.Count;
 						for(int i=0;i<aSinkHelperCount;++i)
 						{
-							_IMouseEvents_SinkHelper aProader = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
-							m_ConnectionPoint.Unadvise(aProader.m_dwCookie);
+							_IMouseEvents_SinkHelper aSinkHelper = (_IMouseEvents_SinkHelper)m_aEventSinkHelpers[i];
+							m_ConnectionPoint.Unadvise(aSinkHelper.m_dwCookie);
 						}
 						Marshal.ReleaseComObject(m_ConnectionPoint);
 					}
