@@ -1,4 +1,4 @@
-// Tests of the helper's command loop (002 BraviRa, jobs B2..B6, B9) as the service drives it: the monitoring-service
+// Tests of the helper's command loop (BraviRa) as the service drives it: the monitoring-service
 // stand-in started as a process with --helper, commands on its standard input, its request log and KEY/CODE lines read back.
 // Sound goes to the sound-device stand-in (stubs/winmm, libwinmm.so beside BraviRa.exe), which appends what it is sent to
 // the file named by WINMM_STANDIN_OUT.
@@ -105,7 +105,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B2_B3_SetSessionID_UnknownCommand_UnknownKey()
+        public void SetSessionID_UnknownCommand_UnknownKey()
         {
             List<string> lines;
             Assert.Equal(0u, Run("SETSSID|-X=1  -SESSID=loop-session", out lines));
@@ -121,7 +121,7 @@ namespace Tests
         [InlineData("AUTH", "wrong", "<ERRID>2</ERRID>")]
         [InlineData("STATIC", "esx-sample-pw", "<PRODv>7.0.3</PRODv>")]
         [InlineData("DYNAMIC", "esx-sample-pw", "<DISKCOUNT>2</DISKCOUNT><DISKNAME0>datastore1</DISKNAME0>")]
-        public void B5_Esx_ArchivePut(string info, string pw, string expected)
+        public void Esx_ArchivePut(string info, string pw, string expected)
         {
             List<string> lines;
             Assert.Equal(0u, Run(string.Format("ESX|-INFO={0} {1} -PW={2} -DEXID=501", info, Esx, pw), out lines));
@@ -129,7 +129,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B6_FullEsx_UnconfiguredDiskFiltered()
+        public void FullEsx_UnconfiguredDiskFiltered()
         {
             List<string> lines;
             Assert.Equal(0u, Run("FULLESX|" + Esx + " -PW=esx-sample-pw -DEXID=502", out lines));
@@ -140,7 +140,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B4_Chart_PngWritten()
+        public void Chart_PngWritten()
         {
             List<string> lines;
             Assert.Equal(0u, Run("CHART|-DEXID=101", out lines));
@@ -149,7 +149,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B9_PlayWave1And2_PlayTheFilesSamples_MissingFileFails()
+        public void PlayWave1And2_PlayTheFilesSamples_MissingFileFails()
         {
             // 16-bit mono 8000 Hz, 2400 samples: 0.3 s, exactly WaveOutEvent's two 150 ms buffers (no zero padding).
             byte[] pcm = Enumerable.Range(0, 2400).SelectMany(i => BitConverter.GetBytes((short)(Math.Sin(i / 5.0) * 16000))).ToArray();
@@ -182,9 +182,9 @@ namespace Tests
 
     public class RunCheckTests
     {
-        // B1: the start test shows its message box and waits there (under Xvfb) until the box is closed.
+        // The start test shows its message box and waits there (under Xvfb) until the box is closed.
         [Fact]
-        public void B1_RunCheck_WaitsOnTheStartTestBox()
+        public void RunCheck_WaitsOnTheStartTestBox()
         {
             ProcessStartInfo psi = new ProcessStartInfo("timeout", "-k 5 8 xvfb-run -a mono \"" +
                 Path.Combine(CommandLoopTests.Root(), "BraviRa", "bin", "Release", "BraviRa.exe") + "\" -RUN-CHECK");

@@ -1,4 +1,4 @@
-// Tests of 004 ReqRespDNClient (jobs R1..R8) through Request and XMLArchive, against the monitoring-service stand-in on 127.0.0.1.
+// Tests of ReqRespDNClient through Request and XMLArchive, against the monitoring-service stand-in on 127.0.0.1.
 using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
@@ -56,7 +56,7 @@ namespace Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void R1_SendRequest_PutThenGet(bool utf8)
+        public void SendRequest_PutThenGet(bool utf8)
         {
             string data;
             Request.rrCode code;
@@ -67,7 +67,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R1_LoginCapturesSID_SentAsSessionHeader()
+        public void LoginCapturesSID_SentAsSessionHeader()
         {
             string data;
             Request.rrCode code;
@@ -77,7 +77,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R1_FailingCode_False()
+        public void FailingCode_False()
         {
             string data;
             Request.rrCode code;
@@ -86,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R1_LongRunningReply_FollowedUp()
+        public void LongRunningReply_FollowedUp()
         {
             string data;
             Request.rrCode code;
@@ -99,7 +99,7 @@ namespace Tests
         [InlineData(null, true, 35u, "Host not set")]
         [InlineData("http://127.0.0.1", false, 35u, "Port not set")]
         [InlineData("http://127.0.0.1", true, 0u, "RID not set")]
-        public void R1_R3_UnsetHostPortRid_False(string host, bool port, uint rid, string logged)
+        public void UnsetHostPortRid_False(string host, bool port, uint rid, string logged)
         {
             string data;
             Request.rrCode code;
@@ -114,7 +114,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R2_QuickSendRequest()
+        public void QuickSendRequest()
         {
             string data = "";
             Request.rrCode code;
@@ -127,7 +127,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R3_SendExternalAPIRequest()
+        public void SendExternalAPIRequest()
         {
             string data = "";
             Request.sPort = 1;
@@ -143,7 +143,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R4_Log_LineWritten_CutPastSizeLimit_Final()
+        public void Log_LineWritten_CutPastSizeLimit_Final()
         {
             string log = Request.sLogFilePath;
             File.WriteAllText(log, new string('a', 300) + new string('b', 300));
@@ -157,7 +157,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R5_UnhandledException_LoggedExit5()
+        public void UnhandledException_LoggedExit5()
         {
             string exe = Path.Combine(m_dir, "thrower.exe");
             CompilerParameters pars = new CompilerParameters(new[] { typeof(Request).Assembly.Location, "System.Windows.Forms.dll" }, exe);
@@ -176,7 +176,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R6_DotNetVersionsAndSChannelProtocols_FromRegistry()
+        public void DotNetVersionsAndSChannelProtocols_FromRegistry()
         {
             MonitorService.HelperLauncher.SeedRegistry();
             Assert.Contains("4.8.04084", Request.GetInstalledDotNetVersions());
@@ -190,7 +190,7 @@ namespace Tests
         [InlineData("::1", true)]
         [InlineData("1.2.3", false)]
         [InlineData("host.example", false)]
-        public void R7_IsIPv4Orv6Address(string text, bool expected)
+        public void IsIPv4Orv6Address(string text, bool expected)
         {
             Assert.Equal(expected, Request.IsIPv4Orv6Address(text));
         }
@@ -200,13 +200,13 @@ namespace Tests
         [InlineData(SslPolicyErrors.RemoteCertificateNameMismatch, false)]
         [InlineData(SslPolicyErrors.RemoteCertificateChainErrors, false)]
         [InlineData(SslPolicyErrors.RemoteCertificateNotAvailable, false)]
-        public void R7_ValidateServerCertificate(SslPolicyErrors errors, bool expected)
+        public void ValidateServerCertificate(SslPolicyErrors errors, bool expected)
         {
             Assert.Equal(expected, Request.ValidateServerCertificate(null, null, null, errors));
         }
 
         [Fact]
-        public void R8_Archive_RepeatedNestedElements_ReadBackInOrder()
+        public void Archive_RepeatedNestedElements_ReadBackInOrder()
         {
             XMLArchive w = new XMLArchive(default(eXMLArchiveMode));
             w.WriteToArchive("N", 2u);

@@ -1,4 +1,4 @@
-// Tests of the ESX client (002 VMWareClient, jobs B5/B6) through the Vim25Api stand-in and a host file written to a temp folder.
+// Tests of the ESX client (VMWareClient) through the Vim25Api stand-in and a host file written to a temp folder.
 using System;
 using System.IO;
 using System.Linq;
@@ -67,7 +67,7 @@ namespace Tests
             host.QueryStaticHostInformation(ref m_log);
             Assert.Equal(new object[] { "esx-t1.lab", 2000, "C", 8192, (short)4, (short)1, (short)8, 2, "B1", new DateTime(2021, 2, 3), "V", "M", new DateTime(2024, 1, 2, 3, 4, 5) },
                 new object[] { host.HostName, host.CpuMhz, host.CpuModel, host.MemoryInstalledMB, host.NumberOfCpuCores, host.NumberOfCpuPackages, host.CpuThreadCount,
-                    host.NicCount, host.BiosVersion, host.BiosRreleaseDate, host.SystemVendor, host.SystemModel, host.BootTimeUTC });
+                    host.NicCount, host.BiosVersion, host.BiosReleaseDate, host.SystemVendor, host.SystemModel, host.BootTimeUTC });
         }
 
         [Fact]

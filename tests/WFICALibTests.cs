@@ -20,7 +20,7 @@ namespace Tests
         }
 
         [Fact]
-        public void W1_ScreenShotUpdateReachesItsHandlersUntilRemoved()
+        public void ScreenShotUpdateReachesItsHandlersUntilRemoved()
         {
             var p = new _IScreenShotEvents_EventProvider(m_control);
             _IScreenShotEvents_OnUpdateEventHandler a = d => Log("a " + d), b = d => Log("b " + d);
@@ -33,7 +33,7 @@ namespace Tests
         }
 
         [Fact]
-        public void W2_SessionEventsReachOnlyTheirOwnHandlers()
+        public void SessionEventsReachOnlyTheirOwnHandlers()
         {
             var p = new _ISessionEvents_EventProvider(m_control);
             _ISessionEvents_OnPingAckEventHandler ping = (info, time) => Log("ping " + info + " " + time);
@@ -48,7 +48,7 @@ namespace Tests
         }
 
         [Fact]
-        public void W3_MouseEventsReachOnlyTheirOwnHandlers()
+        public void MouseEventsReachOnlyTheirOwnHandlers()
         {
             var p = new _IMouseEvents_EventProvider(m_control);
             _IMouseEvents_OnMoveEventHandler move = (b, m, x, y) => Log("move " + b + m + x + y);
@@ -63,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void W4_KeyboardEventsReachOnlyTheirOwnHandlers()
+        public void KeyboardEventsReachOnlyTheirOwnHandlers()
         {
             var p = new _IKeyboardEvents_EventProvider(m_control);
             _IKeyboardEvents_OnKeyDownEventHandler down = (k, m) => Log("down " + k + " " + m);
@@ -77,7 +77,7 @@ namespace Tests
         }
 
         [Fact]
-        public void W5_WindowEventsReachOnlyTheirOwnHandlers()
+        public void WindowEventsReachOnlyTheirOwnHandlers()
         {
             var p = new _IWindowEvents_EventProvider(m_control);
             _IWindowEvents_OnSizeEventHandler size = (w, h) => Log("size " + w + "x" + h);
@@ -92,7 +92,7 @@ namespace Tests
         }
 
         [Fact]
-        public void W6_ICAClientEventsReachOnlyTheirOwnHandlers()
+        public void ICAClientEventsReachOnlyTheirOwnHandlers()
         {
             var p = new _IICAClientEvents_EventProvider(m_control);
             _IICAClientEvents_OnClickEventHandler click = (b, x, y, k) => Log("click " + b + x + y + k);
@@ -107,7 +107,7 @@ namespace Tests
         }
 
         [Fact]
-        public void W7_DisposeUnadvisesEveryHandlerLeft()
+        public void DisposeUnadvisesEveryHandlerLeft()
         {
             var p = new _IICAClientEvents_EventProvider(m_control);
             p.add_OnConnect(() => Log("connect"));
