@@ -47,7 +47,7 @@ namespace BraviRa
 			PSMonScriptObj obj = null;
 			ReqRespDNClient.Request reqSender = new ReqRespDNClient.Request();
 			string xml = "";
-			ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.eOKAY;
+			ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 			if (!reqSender.SendRequest(RID_DATA_EXCHANGE_GET, string.Format("<DEXID>{0}</DEXID>", dexID), ref xml, ref statusOut, true, caller))
 			{
 				errors.Add(string.Format("Failed to get the script settings for DEXID {0}, code {1}", dexID, statusOut));

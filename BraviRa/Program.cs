@@ -80,7 +80,7 @@ namespace BraviRa
         {
             ReqRespDNClient.Request rdhttp = new ReqRespDNClient.Request();
             string reqOut = "";
-            ReqRespDNClient.Request.rrCode status = ReqRespDNClient.Request.rrCode.eOKAY;
+            ReqRespDNClient.Request.rrCode status = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 
             rdhttp.SendRequest(RID_SECURE_PING_HOST, "", ref reqOut, ref status, true, "sessionKeepAlive_Elapsed");
         }
@@ -187,7 +187,6 @@ namespace BraviRa
             AppDomain.CurrentDomain.SetThreadPrincipal(new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent()));
             AppDomain.CurrentDomain.SetPrincipalPolicy(System.Security.Principal.PrincipalPolicy.WindowsPrincipal);
 
-            Program ThisProgram = new Program();
             DateTime startTime = DateTime.Now;
             String sLogMessage = "Helper: ";
             sLogMessage += String.Format("Running on CLR {0}, ", System.Environment.Version.ToString());
@@ -298,7 +297,7 @@ namespace BraviRa
 
             ReqRespDNClient.Request RDHTTP = new ReqRespDNClient.Request();
             string strOut = "";
-            ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.eOKAY;
+            ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.S_SUCCESS;
             bool ok = RDHTTP.SendRequest(RID_PING_HOST, "", ref strOut, ref statusOut, false, "HelperStartup");
             if (ok == false) { ok = RDHTTP.SendRequest(RID_PING_HOST, "", ref strOut, ref statusOut, false, "HelperStartup"); }
             if (ok == false)
@@ -716,7 +715,7 @@ namespace BraviRa
                         archive.WriteToArchive("_cpuThreadCount", esxHost.CpuThreadCount == null ? -1 : esxHost.CpuThreadCount.Value);
                         archive.WriteToArchive("_nicCount", esxHost.NicCount == null ? -1 : esxHost.NicCount.Value);
                         archive.WriteToArchive("_biosVersion", esxHost.BiosVersion == null ? "" : esxHost.BiosVersion);
-                        archive.WriteToArchive("_biosRreleaseDate", esxHost.BiosRreleaseDate == null ? "" : string.Format("{0:D4}-{1:D2}-{2:D2}T{3:D2}:{4:D2}:{5:D2}", esxHost.BiosRreleaseDate.Value.Year, esxHost.BiosRreleaseDate.Value.Month, esxHost.BiosRreleaseDate.Value.Day, esxHost.BiosRreleaseDate.Value.Hour, esxHost.BiosRreleaseDate.Value.Minute, esxHost.BiosRreleaseDate.Value.Second));
+                        archive.WriteToArchive("_biosRreleaseDate", esxHost.BiosReleaseDate == null ? "" : string.Format("{0:D4}-{1:D2}-{2:D2}T{3:D2}:{4:D2}:{5:D2}", esxHost.BiosReleaseDate.Value.Year, esxHost.BiosReleaseDate.Value.Month, esxHost.BiosReleaseDate.Value.Day, esxHost.BiosReleaseDate.Value.Hour, esxHost.BiosReleaseDate.Value.Minute, esxHost.BiosReleaseDate.Value.Second));
                         archive.WriteToArchive("_bootTimeUTC", esxHost.BootTimeUTC == null ? "" : string.Format("{0:D4}-{1:D2}-{2:D2}T{3:D2}:{4:D2}:{5:D2}", esxHost.BootTimeUTC.Value.Year, esxHost.BootTimeUTC.Value.Month, esxHost.BootTimeUTC.Value.Day, esxHost.BootTimeUTC.Value.Hour, esxHost.BootTimeUTC.Value.Minute, esxHost.BootTimeUTC.Value.Second));
                         archive.WriteToArchive("_powerState", esxHost.PowerState == null ? "" : esxHost.PowerState);
                         statusMessage = "writing CPU results to archive";
@@ -889,7 +888,7 @@ namespace BraviRa
             {
                 ReqRespDNClient.Request reqSender = new ReqRespDNClient.Request();
                 string strOut = null;
-                ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.eOKAY;
+                ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.S_SUCCESS;
                 reqSender.SendRequest(RID_DATA_EXCHANGE_PUT, string.Format("<DEXID>{0}</DEXID><DATA>{1}</DATA>",
                     archiveDEXID, archive.GetXML()), ref strOut,
                     ref statusOut, true, "HandleGetFullESXInfo");
@@ -1126,7 +1125,7 @@ namespace BraviRa
             {
                 ReqRespDNClient.Request reqSender = new ReqRespDNClient.Request();
                 string strOut = null;
-                ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.eOKAY;
+                ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.S_SUCCESS;
                 reqSender.SendRequest(RID_DATA_EXCHANGE_PUT, string.Format("<DEXID>{0}</DEXID><DATA>{1}</DATA>",
                     archiveDEXID, archive.GetXML()), ref strOut,
                     ref statusOut, true, "HandleGetESXInfo");
@@ -1225,7 +1224,7 @@ namespace BraviRa
             catch (Exception e)
             {
                 ReqRespDNClient.Request.RecordErrMsg("Helper.HandlePlayWaveRequest", String.Format("Exception: {0}, Stack={1}, filename={2}", e.Message, e.StackTrace, fileName));
-                return 0x80000008;
+                return (uint)ReqRespDNClient.Request.rrCode.E_SERVER_EXCEPTION;
             }
         }
 
@@ -1235,7 +1234,7 @@ namespace BraviRa
             //grab the data
             ReqRespDNClient.Request reqSender = new ReqRespDNClient.Request();
             string strOut = "";
-            ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.eOKAY;
+            ReqRespDNClient.Request.rrCode statusOut = ReqRespDNClient.Request.rrCode.S_SUCCESS;
             reqSender.SendRequest(RID_DATA_EXCHANGE_GET, string.Format("<DEXID>{0}</DEXID>", dexIDIn),
                 ref strOut, ref statusOut, true, "HandleChartRequest-GetData");
 
@@ -1251,7 +1250,7 @@ namespace BraviRa
             if (errOut.Length != 0)
             {
                 ReqRespDNClient.Request.RecordErrMsg("Helper.HandleChartRequest - Err", errOut);
-                return 0x80000007;
+                return (uint)ReqRespDNClient.Request.rrCode.E_REQUEST_FAILED;
             }
             return 0;
         }

@@ -20,8 +20,6 @@ namespace ReqRespDNClient
     public enum rrCode : uint
     {
       S_SUCCESS = 0x00000000,
-      eOKAY = S_SUCCESS,
-      RR_SUCCESS = S_SUCCESS,
       E_UNKNOWN = 0xffffffff,
       E_BAD_REQUEST = 0x80000001,
       E_UNKNOWN_REQUESTID = 0x80000002,
@@ -570,7 +568,7 @@ namespace ReqRespDNClient
                 RecordErrMsg(String.Format("SendRequest[{0}:{1}]", caller, requestID), String.Format("HTTPRequest failed with code {2}.  Payload=[{0}].  RetData=[{1}].  Host={3}:{4}", xmlPayload, returnedData, retCode, sHostServer, sPort.ToString()));
                 return false;
               }
-              else if ((((uint)retCode) == 0) && (RID_CLIENT_LOGIN == requestID))
+              else if ((rrCode.S_SUCCESS == retCode) && (RID_CLIENT_LOGIN == requestID))
               {
                 int ofsSTag = returnedData.IndexOf("<SID>");
                 int ofsETag = returnedData.IndexOf("</SID>");

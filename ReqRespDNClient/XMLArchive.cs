@@ -8,12 +8,11 @@ using System.Xml;
 namespace ReqRespDNClient
 {
   /// <summary>
-  /// Storing writes to the archive; any other mode parses it.  The default value is storing.
+  /// eSave writes to the archive; eLoad parses it.  The default value is eSave.
   /// </summary>
 public enum eXMLArchiveMode
 {
-  Storing = 0,
-  eSave = Storing,
+  eSave = 0,
   eLoad
 }
 

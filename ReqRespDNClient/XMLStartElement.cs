@@ -29,7 +29,7 @@ public class XMLStartElement : IDisposable
 
     m_mode = arch.GetMode();
 
-    if (m_mode == eXMLArchiveMode.Storing)
+    if (m_mode == eXMLArchiveMode.eSave)
     {
       // Writing mode.
       arch.StartElement(elemName);
@@ -48,7 +48,7 @@ public class XMLStartElement : IDisposable
   public void Dispose()
   {
     // Ensure this class is exception safe, regardless of what context it's used in.
-    if (m_mode == eXMLArchiveMode.Storing)
+    if (m_mode == eXMLArchiveMode.eSave)
     {
       m_pArch.EndElement(m_elemName);
     }

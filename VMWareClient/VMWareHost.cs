@@ -56,7 +56,7 @@ namespace VMWareClient
         private short? _cpuThreadCount;
         private int? _nicCount;
         private string _biosVersion;
-        private DateTime? _biosRreleaseDate;
+        private DateTime? _biosReleaseDate;
         private DateTime? _bootTimeUTC;
         private const string _powerUnknown = "Unknown";
 
@@ -170,7 +170,7 @@ namespace VMWareClient
         {
             try
             {
-                TraversalSpec rootFolderTofromHostTraverseSpec = GetHostSystemTraversalSpec();
+                TraversalSpec rootFolderSpec = GetHostSystemTraversalSpec();
                 PropertySpec hostSystemPropertySpec = new PropertySpec
                 {
                     all = true,
@@ -183,7 +183,7 @@ namespace VMWareClient
                 {
                     obj = _sic.rootFolder,
                     skip = true,
-                    selectSet = new SelectionSpec[] { rootFolderTofromHostTraverseSpec }
+                    selectSet = new SelectionSpec[] { rootFolderSpec }
                 };
 
                 ObjectSpec[] objectSpecArray = new[] { objectSpec };
@@ -212,7 +212,7 @@ namespace VMWareClient
 
             hostSystemTraversalSpec.selectSet = selectionSpecArray;
 
-            TraversalSpec rootFolderTofromHostTraverseSpec = new TraversalSpec
+            TraversalSpec dataCenterToHostFolderSpec = new TraversalSpec
             {
                 name = "DataCenterToHostFolder",
                 type = "Datacenter",
@@ -223,7 +223,7 @@ namespace VMWareClient
 
             TraversalSpec rootFolderSpec = new TraversalSpec { name = "VisitFolders", type = "Folder", path = "childEntity", skip = false };
 
-            SelectionSpec[] rootFolderSpecSS = new[] { visitFoldersSpec, rootFolderTofromHostTraverseSpec, hostSystemTraversalSpec };
+            SelectionSpec[] rootFolderSpecSS = new[] { visitFoldersSpec, dataCenterToHostFolderSpec, hostSystemTraversalSpec };
 
             rootFolderSpec.selectSet = rootFolderSpecSS;
 
@@ -301,9 +301,9 @@ namespace VMWareClient
             lastStaticHostQueryTime = DateTime.Now;
         }
 
-        private void PopulateVariableHostInformation(ObjectContent hostSystemConent, ref string log)
+        private void PopulateVariableHostInformation(ObjectContent hostSystemContent, ref string log)
         {
-            foreach (DynamicProperty dynamicProperty in hostSystemConent.propSet)
+            foreach (DynamicProperty dynamicProperty in hostSystemContent.propSet)
             {
                 switch (dynamicProperty.name)
                 {
@@ -340,7 +340,7 @@ namespace VMWareClient
             }
             
             _listDatastores.Clear();
-            _listDatastores.AddRange(PopulateDatastoreInformation(hostSystemConent, _name, ref log));
+            _listDatastores.AddRange(PopulateDatastoreInformation(hostSystemContent, _name, ref log));
 
 
             // Calculate time dependant values
@@ -377,7 +377,7 @@ namespace VMWareClient
                         break;
 
                     case "hardware.biosInfo.releaseDate":
-                        _biosRreleaseDate = (DateTime)dynamicProperty.val;
+                        _biosReleaseDate = (DateTime)dynamicProperty.val;
                         break;
 
                     case "hardware.systemInfo":
@@ -531,20 +531,20 @@ namespace VMWareClient
         {
             try
             {
-                TraversalSpec rootFolderTofromHostTraverseSpec = GetVMTraversalSpec();
-                PropertySpec hostSystemPropertySpec = new PropertySpec
+                TraversalSpec folderToVmFolders = GetVMTraversalSpec();
+                PropertySpec virtualMachinePropertySpec = new PropertySpec
                 {
                     all = true,
                     pathSet = new[] { "name", "runtime.powerState" },
                     type = "VirtualMachine"
                 };
 
-                PropertySpec[] propertySpecArray = new[] { hostSystemPropertySpec };
+                PropertySpec[] propertySpecArray = new[] { virtualMachinePropertySpec };
                 ObjectSpec objectSpec = new ObjectSpec
                 {
                     obj = _sic.rootFolder,
                     skip = true,
-                    selectSet = new SelectionSpec[] { rootFolderTofromHostTraverseSpec }
+                    selectSet = new SelectionSpec[] { folderToVmFolders }
                 };
 
                 ObjectSpec[] objectSpecArray = new[] { objectSpec };
@@ -569,7 +569,7 @@ namespace VMWareClient
         public short? CpuThreadCount { get { return _cpuThreadCount; } }
         public int? NicCount { get { return _nicCount; } }
         public string BiosVersion { get { return _biosVersion; } }
-        public DateTime? BiosRreleaseDate { get { return _biosRreleaseDate; } }
+        public DateTime? BiosReleaseDate { get { return _biosReleaseDate; } }
         public DateTime? BootTimeUTC { get { return _bootTimeUTC; } }
         public string PowerState { get { return _powerState; } }
         public int? CpuUsage { get { return _cpuUsage; } }
