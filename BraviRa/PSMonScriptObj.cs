@@ -57,7 +57,7 @@ namespace BraviRa
 			username = "";
 			domainOrInformation = "";
 			password = "";
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 
 			if (bDebugging)
@@ -66,7 +66,7 @@ namespace BraviRa
 			String sTemp = "";
 			// The key and type go into the XML body without escaping. A key that contains '<' or
 			// '&' changes the shape of the request.
-			if (!m_Request.SendRequest(RID_GET_CREDENTIALS_FOR_SCRIPT, String.Format("<KEY>{0}</KEY><CTYPE>{1}</CTYPE>", serverNameOrKey, ct.ToString()), ref sTemp, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_GET_CREDENTIALS_FOR_SCRIPT, String.Format("<KEY>{0}</KEY><CTYPE>{1}</CTYPE>", serverNameOrKey, ct.ToString()), ref sTemp, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Can't Retrieve Creds RETURN CODE:{0}]", retCode));
 				return false;
@@ -536,13 +536,13 @@ namespace BraviRa
 			// Starts at "0" so that a failed request, if it leaves the reply untouched, converts
 			// to stat ID 0.
 			string reply = "0";
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 
 
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Requesting STATID [MONID:{0}; NAME:{1}; STATID:{2}]", MonID, name, reply));
-			if (!m_Request.SendRequest(RID_PS_GETSTATID, String.Format("<MONID>{0}</MONID><STATNAME>{1}</STATNAME>", MonID, name), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_PS_GETSTATID, String.Format("<MONID>{0}</MONID><STATNAME>{1}</STATNAME>", MonID, name), ref reply, ref retCode, true, "PSMonScriptObj"))
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Can't Retrieve STATID [MONID:{0}; NAME:{1}; STATID:{2}; RETURN CODE:{3}]", MonID, name, reply, retCode));
 			else if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Retrieved STATID [MONID:{0}; NAME:{1}; STATID:{2}; RETURN CODE:{3}]", MonID, name, reply, retCode));
@@ -559,7 +559,7 @@ namespace BraviRa
 		public void RecordStat(UInt32 statID, float objectValue)
 		{
 			string reply = "";
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 
 			if (bDebugging)
@@ -569,7 +569,7 @@ namespace BraviRa
 			// the current culture.
 			string Body = String.Format("<STATID>{0}</STATID><VAL>{1}</VAL>", System.Convert.ToString(statID), objectValue.ToString("F7", System.Globalization.CultureInfo.InvariantCulture));
 
-			if (!m_Request.SendRequest(RID_PS_RECORDSTAT, Body, ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_PS_RECORDSTAT, Body, ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Send Data from RecordStat. [MONID:{0}; STATID:{1}; RETURN CODE:{2}]", MonID, statID, retCode));
 				return;
@@ -591,13 +591,13 @@ namespace BraviRa
 		public string GetValue(string name)
 		{
 			string value = "";
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Getting Stored Value for GetValue. [MONID:{0}; NAME:{1}; DATA:{2}]", MonID, name, value));
 			// The reply is returned as it stands, even on failure, so a script can get back
 			// whatever the request left in value.
-			if (!m_Request.SendRequest(RID_PS_GETSCRIPTDATA, String.Format("<MONID>{0}</MONID><NAME>{1}</NAME>", MonID, name), ref value, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_PS_GETSCRIPTDATA, String.Format("<MONID>{0}</MONID><NAME>{1}</NAME>", MonID, name), ref value, ref retCode, true, "PSMonScriptObj"))
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Get Stored Value for GetValue. [MONID:{0}; NAME:{1}; RETURN CODE:{2}; DATA:{3}]", MonID, name, retCode, value));
 			else if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Received Stored Value for GetValue. [MONID:{0}; NAME:{1}; RETURN CODE:{2}; DATA:{3}]", MonID, name, retCode, value));
@@ -615,7 +615,7 @@ namespace BraviRa
 		{
 			string reply = "";
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			// 0 means the current computer, so computer ID 0 itself can never be targeted.
 			if (computerID == 0) //Default - current Computer from the ScriptObj. It has to have a value of zero - the default.
 				computerID = Convert.ToInt32(m_compID);
@@ -623,7 +623,7 @@ namespace BraviRa
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Setting Custom Value for CustomProp. [CID:{0}; NAME:{1}; DATA:{2}]", computerID, propName, reply));
 
-			if (!m_Request.SendRequest(RID_SET_CUSTOM_PROP, String.Format("<TYPE>C</TYPE><ID>{0}</ID><NAME>{1}</NAME><VAL>{2}</VAL>", computerID, propName, System.Security.SecurityElement.Escape(propVal)), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_SET_CUSTOM_PROP, String.Format("<TYPE>C</TYPE><ID>{0}</ID><NAME>{1}</NAME><VAL>{2}</VAL>", computerID, propName, System.Security.SecurityElement.Escape(propVal)), ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Set Custom Value for CustomProp. [CID:{0}; NAME:{1}; VAL:{2}; RETURN CODE:{3}; DATA:{4}]", computerID, propName, propVal, retCode, reply));
 				return;
@@ -644,7 +644,7 @@ namespace BraviRa
 		{
 			string reply = "";
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 
 
 			// 0 means this monitor. CALLER and CALLERID always name the running monitor, even when
@@ -655,7 +655,7 @@ namespace BraviRa
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Setting Status for Monitor. [MONID:{0}; STATUS:{1}; DATA:{2}]", monitorID, Convert.ToInt16(monStatus), reply));
 
-			if (!m_Request.SendRequest(RID_SET_MONITOR_STATUS, String.Format("<MID>{0}</MID><STAT>{1}</STAT><DESC>{2}</DESC><CALLER>{3}</CALLER><CALLERID>{4}</CALLERID>", monitorID, Convert.ToInt16(monStatus), System.Security.SecurityElement.Escape(statusText), m_monTitle, m_monID), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_SET_MONITOR_STATUS, String.Format("<MID>{0}</MID><STAT>{1}</STAT><DESC>{2}</DESC><CALLER>{3}</CALLER><CALLERID>{4}</CALLERID>", monitorID, Convert.ToInt16(monStatus), System.Security.SecurityElement.Escape(statusText), m_monTitle, m_monID), ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Set Status for Monitor. [MONID:{0}; STATUS:{1}; STATUSTEXT:{2}; RETURN CODE:{3}; DATA:{4}]", monitorID, Convert.ToInt16(monStatus), statusText, retCode, reply));
 				return;
@@ -673,13 +673,13 @@ namespace BraviRa
 		public string CustomProp(string name)
 		{
 			string value = "";
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Getting Custom Value for CustomProp. [MONID:{0}; NAME:{1}; DATA:{2}]", MonID, name, value));
 			// OT 1 with OID = MonID looks up the property on the current monitor, not on the
 			// computer.
-			if (!m_Request.SendRequest(RID_GET_CUSTOM_PROP, String.Format("<OID>{0}</OID><OT>1</OT><NAME>{1}</NAME>", MonID, name), ref value, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_GET_CUSTOM_PROP, String.Format("<OID>{0}</OID><OT>1</OT><NAME>{1}</NAME>", MonID, name), ref value, ref retCode, true, "PSMonScriptObj"))
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Get Custom Value for CustomProp. [MONID:{0}; NAME:{1}; RETURN CODE:{2}; DATA:{3}]", MonID, name, retCode, value));
 			else if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Received Custom Value for CustomProp. [MONID:{0}; NAME:{1}; RETURN CODE:{2}; DATA:{3}]", MonID, name, retCode, value));
@@ -707,7 +707,7 @@ namespace BraviRa
 		public string InventoryValue(UInt32 propertyID, UInt32 computerID = 0)
 		{
 			string value = "";
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 
 			// 0 falls back to the current computer. Unlike SetComputerCustomPropByID, no cast is
@@ -718,7 +718,7 @@ namespace BraviRa
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Getting Inventory Value. [PropID:{0}; CompID:{1}]", propertyID, computerID));
 
-			if (!m_Request.SendRequest(RID_SIMPLE_GET_PROP_FOR_SERVER, String.Format("<PID>{0}</PID><CID>{1}</CID>", propertyID, computerID), ref value, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_SIMPLE_GET_PROP_FOR_SERVER, String.Format("<PID>{0}</PID><CID>{1}</CID>", propertyID, computerID), ref value, ref retCode, true, "PSMonScriptObj"))
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Get Inventory Value. [PropID:{0}; CompID:{1}; RETURN CODE:{2}; DATA:{3}]", propertyID, computerID, retCode, value));
 			else 
 				if (bDebugging)
@@ -733,13 +733,13 @@ namespace BraviRa
 		public void SendMail(string toAddress, string fromAddress, string emailSubject, string emailBody)
 		{
 			string reply = "";
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Sending Email Inforamtion. [TO:{0}; FROM:{1}]", toAddress, fromAddress));
 
-			if (!m_Request.SendRequest(RID_SEND_EMAIL, String.Format("<TO>{0}</TO><FROM>{1}</FROM><SUBJECT>{2}</SUBJECT><BODY>{3}</BODY>", System.Security.SecurityElement.Escape(toAddress), System.Security.SecurityElement.Escape(fromAddress), System.Security.SecurityElement.Escape(emailSubject), System.Security.SecurityElement.Escape(emailBody)), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_SEND_EMAIL, String.Format("<TO>{0}</TO><FROM>{1}</FROM><SUBJECT>{2}</SUBJECT><BODY>{3}</BODY>", System.Security.SecurityElement.Escape(toAddress), System.Security.SecurityElement.Escape(fromAddress), System.Security.SecurityElement.Escape(emailSubject), System.Security.SecurityElement.Escape(emailBody)), ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Send Email Information to the service from SendMail. [TO:{0}; FROM:{1}; RETURN CODE:{2}]", toAddress, fromAddress, retCode));
 				return;
@@ -757,12 +757,12 @@ namespace BraviRa
 		public void StoreValue(string name, string value)
 		{
 			string reply = "";
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 			if (bDebugging)
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Sending StoreValue to Service. [MONID:{0}; NAME:{1}]", MonID, name));
 			// The trailing space after </VAL> is part of the body sent to the service.
-			if (!m_Request.SendRequest(RID_PS_STORESCRIPTDATA, String.Format("<MONID>{0}</MONID><NAME>{1}</NAME><VAL>{2}</VAL> ", MonID, name, System.Security.SecurityElement.Escape(value)), ref reply, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_PS_STORESCRIPTDATA, String.Format("<MONID>{0}</MONID><NAME>{1}</NAME><VAL>{2}</VAL> ", MonID, name, System.Security.SecurityElement.Escape(value)), ref reply, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to Send StoreValue to Service. [MONID:{0}; NAME:{1}; RETURN CODE:{2}]", MonID, name, retCode));
 				return;
@@ -786,7 +786,7 @@ namespace BraviRa
 			string retString = "";
 			MonitorStatusCodes retReturn = MonitorStatusCodes.msUNKNOWN;
 
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 			ReqRespDNClient.XMLArchive theArch = new ReqRespDNClient.XMLArchive(eXMLArchiveMode.eSave);
 
@@ -795,7 +795,7 @@ namespace BraviRa
 			theArch.WriteToArchive("MT", monitorName);
 			theArch.WriteToArchive("MTy", Convert.ToString(value), "eMonitorType");
 
-			if (!m_Request.SendRequest(RID_GET_MONITOR_STATUS, theArch.GetXML(), ref retString, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_GET_MONITOR_STATUS, theArch.GetXML(), ref retString, ref retCode, true, "PSMonScriptObj"))
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", "Failed to send value to the service to save.");
 			else
 			{
@@ -828,10 +828,10 @@ namespace BraviRa
 			// log.
 			string log = "MONITOR_SCRIPT_LOG: " + value;
 
-			ReqRespDNClient.Request m_Request = new ReqRespDNClient.Request();
+			ReqRespDNClient.Request request = new ReqRespDNClient.Request();
 			ReqRespDNClient.Request.rrCode retCode = ReqRespDNClient.Request.rrCode.S_SUCCESS;
 
-			if (!m_Request.SendRequest(RID_TO_LOG, String.Format("<MSG>{0}</MSG>", System.Security.SecurityElement.Escape(log)), ref retString, ref retCode, true, "PSMonScriptObj"))
+			if (!request.SendRequest(RID_TO_LOG, String.Format("<MSG>{0}</MSG>", System.Security.SecurityElement.Escape(log)), ref retString, ref retCode, true, "PSMonScriptObj"))
 			{
 				ReqRespDNClient.Request.RecordErrMsg("PSMonScriptObj", String.Format("Failed to send Monitor ToLog to Service. [MONID:{0}; RETURN CODE:{1}]", MonID, retCode));
 				return;
@@ -857,8 +857,8 @@ namespace BraviRa
 
 			try
 			{
-				APICalls CreateAPIMonitorList = new APICalls();
-				returnMonitorList = CreateAPIMonitorList.CreateMonitorList(compID, ComputerName);
+				APICalls apiCalls = new APICalls();
+				returnMonitorList = apiCalls.CreateMonitorList(compID, ComputerName);
 			}
 			catch (Exception e)
 			{
@@ -883,8 +883,8 @@ namespace BraviRa
 
 			try
 			{
-				APICalls CreateAPIServerList = new APICalls();
-				returnServerList = CreateAPIServerList.CreateServerList(groupID, includeChildGroups, ComputerName);
+				APICalls apiCalls = new APICalls();
+				returnServerList = apiCalls.CreateServerList(groupID, includeChildGroups, ComputerName);
 			}
 			catch (Exception e)
 			{

@@ -1,4 +1,4 @@
-// Stands in for the monitoring service's start of its helper program (002): the named map and the three
+// Stands in for the monitoring service's start of its helper program (BraviRa): the named map and the three
 // named events, the registry keys Windows always has, the helper's Main run in this process (Mono's named
 // maps and events do not cross processes), then each standard-input line sent as a command.
 using System;

@@ -1,5 +1,5 @@
 // Stands in for the monitoring service: serves its HTTP requests on 127.0.0.1 from a data file and,
-// with --helper, starts the helper program (002) the way the service does.
+// with --helper, starts the helper program (BraviRa) the way the service does.
 using System;
 using System.Threading;
 
